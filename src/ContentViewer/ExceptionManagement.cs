@@ -1,0 +1,10 @@
+using Microsoft.ApplicationBlocks.ExceptionManagement;
+
+namespace ContentViewer
+{
+    /// <summary>
+    /// Signatures for progress notifications raised during long-running work.
+    /// </summary>
+    public delegate void WorkProgressEventHandler(object sender, WorkProgressEventArgs e);
+    public delegate void WorkProgress1EventHandler(object sender, WorkProgressEventArgs1 e);
+}
