@@ -82,6 +82,32 @@ namespace KeyGen
        int mask = (byte)(((0xFF << (8 - _bitcount)) & 0xFF) >> (8-_bitcount)); 
        return (byte)(x & mask); 
    } 
+
+   // counterpart of getBits: write the lowest _bitcount bits of _bits into the bit-sequence,
+   // most significant first; bits past the end of the sequence are dropped
+   public static void putBits(byte _bits, byte[] _a, int _bitindex, int _bitcount) 
+   { 
+       if (_bitcount > 8) 
+           throw new Exception("max 8 bits"); 
+       for (int j = 0; j < _bitcount; j++) 
+       { 
+           int index = _bitindex + j; 
+           if (index >= _a.Length*8) 
+               return; 
+           int bit = 0x80 >> (index%8); 
+           if (((_bits >> (_bitcount - 1 - j)) & 1) != 0) 
+               _a[index/8] |= (byte)bit; 
+           else 
+               _a[index/8] &= (byte)~bit; 
+       } 
+   } 
+
+   // xor _b into _a, as far as both reach
+   public static void xor(byte[] _a, byte[] _b) 
+   { 
+       for (int i = 0; i < _a.Length && i < _b.Length; i++) 
+           _a[i] ^= _b[i]; 
+   } 
       
    } 
 } 

@@ -30,5 +30,10 @@ namespace KeyGen
 	    xor(datetime, padfront); 
 	    return BitConverter.ToUInt64(unmasked_back, 0); 
 	  } 
+
+    private static void xor(byte[] _a, byte[] _b) 
+    { 
+      BitMasher.xor(_a, _b); 
+    } 
   } 
 } 

@@ -28,6 +28,13 @@ namespace KeyGen
 				return key;
       } 
 
+      // 16 bytes from the name and email
+      public static byte[] makeHash(string _name, string _email) 
+      { 
+        using (MD5 md5 = MD5.Create()) 
+          return md5.ComputeHash(pack(_name + _email)); 
+      } 
+
 	  public static byte[] pack(string _s) {
         byte[] a1 = Encoding.UTF8.GetBytes(_s);
         for (int i=0; i < a1.Length-1; i++)

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Tests
+{
+	/// <summary>
+	/// Test helper: runs code that may show modal message boxes or dialogs, answers them, and keeps
+	/// the message boxes' texts.
+	/// </summary>
+	public static class Ui
+	{
+		/// <summary>
+		/// Message boxes are answered by aAnswer(text) (OK when null); any other modal form is
+		/// handed to aDialog once, which fills it and closes it (Cancel when null).
+		/// </summary>
+		public static List<string> Run(Action aAction, Func<string, DialogResult> aAnswer = null, Action<Form> aDialog = null)
+		{
+			List<string> texts = new List<string>();
+			HashSet<Form> seen = new HashSet<Form>();
+			Timer timer = new Timer();
+			timer.Interval = 30;
+			timer.Tick += delegate {
+				foreach (Form f in new List<Form>(OpenForms())) {
+					if (!f.Visible || !f.Modal || seen.Contains(f)) continue;
+					seen.Add(f);
+					FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					if (text != null) {
+						string message = (string) text.GetValue(f);
+						texts.Add(message);
+						f.DialogResult = (aAnswer == null) ? DialogResult.OK : aAnswer(message);
+					} else if (aDialog != null) aDialog(f);
+					else f.DialogResult = DialogResult.Cancel;
+				}
+			};
+			timer.Start();
+			try { aAction(); }
+			finally { timer.Stop(); timer.Dispose(); }
+			return texts;
+		}
+
+		static IEnumerable<Form> OpenForms()
+		{
+			foreach (Form f in Application.OpenForms) yield return f;
+		}
+
+		/// <summary>Clicks a button as the user does: the form is shown first.</summary>
+		public static void Click(Form aForm, IButtonControl aButton)
+		{
+			if (!aForm.Visible) aForm.Show();
+			aButton.PerformClick();
+		}
+	}
+}
