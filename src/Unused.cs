@@ -19,6 +19,12 @@ public class IconMenuItem : MenuItem {
       m_Icon = icon;
    }
 
+   public IconMenuItem(string text, Icon icon, EventHandler onClick) : this(text, icon, onClick, Shortcut.None) {}
+
+   public string ToString(Shortcut shortcut) {
+      return new KeysConverter().ConvertToString((Keys) shortcut);
+   }
+
    public Icon Icon {
       get {
          return m_Icon;

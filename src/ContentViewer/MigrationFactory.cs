@@ -2,7 +2,6 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Xml.Schema;
 using Microsoft.Office.Interop.InfoPath.Xml;
-using syleria.OLAClient.Common;
 using TelleRia;
 
 namespace ContentViewer

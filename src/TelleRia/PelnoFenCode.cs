@@ -573,7 +573,7 @@ namespace TelleRia{
 			return result;
 		}
 		public static string ExcelHelperPath(){
-			return PelnoFenUtils.Quote(PelnoFenUtils.ProgramDirectory()+"\\link_excel");
+			return Path.Combine(PelnoFenUtils.ProgramDirectory(),"link_excel");
 		}
 		public static void ClearExcelCSV(){
 			excelCSV=null;

@@ -60,7 +60,7 @@ namespace TelleRia {
 			}
 		}
 		public static string ProgramDirectory() {
-			string lExe = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+			string lExe = System.Reflection.Assembly.GetExecutingAssembly().Location;
 			return Path.GetDirectoryName(lExe);
 		}
 		/// <summary>

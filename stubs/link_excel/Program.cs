@@ -13,7 +13,7 @@ static class Program {
 		string cmd=args.Length>0?args[0]:"", dir=args.Length>1?args[1]:"";
 		if(cmd=="GetExcelInfo"||cmd=="CloseWorkbook") return 0; // 0: no Excel window visible; nothing is kept open
 		if(cmd!="GetSheetInfo"&&cmd!="SheetExists"&&cmd!="SaveSheetAsCSV"&&cmd!="SaveSheetAsCSVAndClose"&&cmd!="GetWorkbookInfo") return 1004;
-		if(args.Length<3||!File.Exists(args[2])) return 1002;
+		if(args.Length<3||!File.Exists(args[2])) return cmd=="SheetExists"?0:1002; // a sheet of a missing workbook does not exist
 		var sheets=new List<string>();
 		var rows=new List<string>();
 		try {
