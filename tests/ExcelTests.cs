@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using TelleRia;
 using Xunit;
@@ -24,9 +25,11 @@ namespace Tests
 		[Fact]
 		public void SheetShowsAsFields()
 		{
-			XmlDocument doc = PelnoFenCode.ConvertSourceForm(Book + "::People", 1252, false);
+			// The sheet is read in the ANSI code page, whatever encoding is asked for (here UTF-16).
+			XmlDocument doc = PelnoFenCode.ConvertSourceForm(Book + "::People", 1200, false);
 			string[] values = doc.SelectNodes("//td[@class='field_value']").Cast<XmlNode>().Select(n => n.InnerText).ToArray();
-			Assert.Equal(new[] { "Name", "City", "Smith, Anna", "Zürich", "Bob", "Paris" }, values);
+			string city = Encoding.Default.GetString(Encoding.Default.GetBytes("Zürich"));
+			Assert.Equal(new[] { "Name", "City", "Smith, Anna", city, "Bob", "Paris" }, values);
 		}
 
 		[Fact]

@@ -30,7 +30,11 @@ namespace Tests
 						string message = (string) text.GetValue(f);
 						texts.Add(message);
 						f.DialogResult = (aAnswer == null) ? DialogResult.OK : aAnswer(message);
-					} else if (aDialog != null) aDialog(f);
+						continue;
+					}
+					// Mono's file dialogs read the folder on a thread that fails when the dialog is gone before it ends
+					if (f.GetType().Name.Contains("FileDialog")) Pump(() => false, 1000);
+					if (aDialog != null) aDialog(f);
 					else f.DialogResult = DialogResult.Cancel;
 				}
 			};
@@ -43,6 +47,16 @@ namespace Tests
 		static IEnumerable<Form> OpenForms()
 		{
 			foreach (Form f in Application.OpenForms) yield return f;
+		}
+
+		/// <summary>Handles this thread's window messages until aDone gives true or aMs have passed.</summary>
+		public static void Pump(Func<bool> aDone, int aMs)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(aMs);
+			while (!aDone() && DateTime.Now < end) {
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
 		}
 
 		/// <summary>Clicks a button as the user does: the form is shown first.</summary>

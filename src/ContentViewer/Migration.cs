@@ -1599,11 +1599,14 @@ namespace ContentViewer
                 MigrateTableCSVFile(strFileFrom, strFormTo, aDoc, aAddtInfo);
 			else
 			{
-				if (strFileFrom == null) strFileFrom = _migrationPattern.HtmlFilePath;
+				if (strFileFrom == null) strFileFrom = Code.WbkPathOrPath(_migrationPattern.HtmlFilePath);
 				try
 				{
 					strFileFrom = Path.GetFullPath(strFileFrom);
 				} catch (Exception exc) {throw new Exception("Invalid source file: " + exc.Message);}
+				// a workbook is given (as for a table CSV): the template's sheet of it
+				if (Code.IsExcelSheetPath(_migrationPattern.HtmlFilePath))
+					strFileFrom = strFileFrom + @"::" + Code.SheetName(_migrationPattern.HtmlFilePath);
 				
 				progress.SetForFileMigration();
 				progress.SetSource(strFileFrom);
@@ -1885,7 +1888,7 @@ namespace ContentViewer
 					field.SetAttribute("name", id.Substring(0, pos));
 					string value = field.InnerText = td.innerText;
 					xml_root.AppendChild(field);
-					if (!Utils.IsNullOrEmpty(value)) empty = false;
+					if (!Utils.IsNullOrEmpty(value) && value.Trim() != "") empty = false;	// an empty CSV cell holds a no-break space
 					
 					int record = Convert.ToInt32(id.Substring(pos+1));
 					if (record == 0) throw new Exception("....");

@@ -67,7 +67,10 @@ namespace ContentViewer
 				else
 				{
 					ProgressFile(file, i + 1, files.Count);
-					MigrateFileContent(file, strFolderTo + "\\" + Path.GetFileNameWithoutExtension(file) + ".xml", dom);
+					string source = file;
+					if (Code.IsExcelSheetPath(_migrationPattern.HtmlFilePath))
+						source = source + @"::" + Code.SheetName(_migrationPattern.HtmlFilePath);
+					MigrateFileContent(source, strFolderTo + "\\" + Path.GetFileNameWithoutExtension(file) + ".xml", dom);
 				}
 			}
 		}

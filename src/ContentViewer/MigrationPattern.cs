@@ -358,9 +358,8 @@ public class MigrationPattern : IMigrationPattern
         if (aTSVType == TSVType.Table)
             return (strTablePath);
         PelnoFenUtils.Assert(aTSVType == TSVType.Column);
-        // A column path is the table path plus the rest of the field path, so aIPPath must begin
-        // with a path as long as the table path.
-        return (strTablePath + aIPPath.Substring(strTablePath.Length));
+        // A column path is the table path plus the part of the field path below its row.
+        return (strTablePath + aIPPath.Substring(strRowPath.Length));
     }
 
     public static int Level(TSVType aTSVType)

@@ -343,6 +343,7 @@ namespace ContentViewer
 			this.Load += new System.EventHandler(this.frmMain_Load);
 			this.Closed += new System.EventHandler(this.frmMain_Closed);
 			this.Activated += new System.EventHandler(this.frmMain_Activated);
+			this.Shown += new System.EventHandler(this.frmMain_Activated);		// Mono without a window manager never raises Activated
 			((System.ComponentModel.ISupportInitialize)(this.axWebViewer)).EndInit();
 			this.ResumeLayout(false);
 
@@ -719,7 +720,10 @@ namespace ContentViewer
 			frmProgress frmProg = new frmProgress (null, aSrc, aDest, aMTPL);
 			Thread thr = NewMigrationThread (aMTPL, bCreateDest, frmProg,
 				aSrc, aDest, null, aAskOvrAll, null);
-			thr.Start ();
+			if (aShowProgress)
+				frmProg.Shown += delegate { thr.Start (); };	// not before: Mono makes the window visible before its handle exists
+			else
+				thr.Start ();
 			
 			if (aShowProgress)
 				frmProg.ShowDialog ();			// This will block until _progress.terminated = true
@@ -1209,7 +1213,7 @@ namespace ContentViewer
 		private Hashtable GetMapping (IMigrationPattern aMTPL, string aIPPath, string aId, TSVType aTSVType)
 		{
 			string strId = aMTPL.SourceIsTableCSV? PelnoFenCode.TableCSVId (aId): aId;
-			return aMTPL.GetMapping (aIPPath, aId, aTSVType, _openedDocument.InfoPathDocument);
+			return aMTPL.GetMapping (aIPPath, strId, aTSVType, _openedDocument.InfoPathDocument);
 		}
 		
 		private void AddMapping (IMigrationPattern aMTPL, string aIPPath, string aId, TSVType aTSVType, Hashtable aMapping)
@@ -1229,7 +1233,7 @@ namespace ContentViewer
 			string strId = aMTPL.SourceIsTableCSV? PelnoFenCode.TableCSVId (aId): aId;
 			string strWarning = null;
 			
-			Hashtable mapping = GetMapping (aMTPL, aIPPath, strId, aTSVType);
+			Hashtable mapping = GetMapping (aMTPL, aIPPath, aId, aTSVType);
 			Hashtable vtsColumnMapping = null;
 			bool alreadyMapped = false;
 			
@@ -1244,7 +1248,7 @@ namespace ContentViewer
 			
 			if ((strWarning == null) && (aTSVType == TSVType.Field))
 			{
-				vtsColumnMapping = GetMapping (aMTPL, aIPPath, strId, TSVType.Column);
+				vtsColumnMapping = GetMapping (aMTPL, aIPPath, aId, TSVType.Column);
 				if (vtsColumnMapping != null)
 				{
 					string strDupType = vtsColumnMapping["type"].ToString();
@@ -2377,13 +2381,13 @@ namespace ContentViewer
 				
 				Cursor = Cursors.WaitCursor;
 				refreshBlocked = true;
-				thrMigration.Start ();
+				progress.Shown += delegate { thrMigration.Start (); };	// not before: Mono makes the window visible before its handle exists
 				progress.ShowDialog (this);			// This will block until _progress.terminated = true
 				progress.workerEnded.WaitOne ();
 				Cursor = Cursors.Default;
 				refreshBlocked = false;
 				
-				if (aMTPL.Equals ("TelleRiaTempMTPL.xml"))
+				if (aMTPL.Equals (Path.GetFullPath ("TelleRiaTempMTPL.xml")))
 					File.Delete (aMTPL);
 					
 				try

@@ -40,7 +40,7 @@ namespace ContentViewer
 		private void SetNrRows(int aNrRows)
 		{
 			nrRows = aNrRows;
-			lblRows.Text = "The table has " + nrRows + " rows.";
+			lblRows.Text = "Number of rows: " + nrRows;
 			if (from == 0)
 			{
 				txtFrom.Text = "1";

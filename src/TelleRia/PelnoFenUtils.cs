@@ -885,6 +885,7 @@ namespace TelleRia {
 			try {
 				XmlTextReader lReader;
 				lReader = new XmlTextReader(aDoc.OuterXml, XmlNodeType.Document, null);
+				lReader.XmlResolver = new XmlUrlResolver();
 				lValid = new XmlValidatingReader(lReader);
 				lValid.ValidationType = ValidationType.DTD;
 				lValid.ValidationEventHandler += aHandler;
