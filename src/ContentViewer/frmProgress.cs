@@ -366,6 +366,7 @@ namespace ContentViewer
         // after construction
         public void SetSource(string aSrc)
         {
+            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(delegate { SetSource(aSrc); })); return; }    // Mono: the migration thread changes the shown window on its own thread only
             PelnoFenUtils.Assert(aSrc != null);
             lblSourceName.Text = aSrc;
             toolTip1.SetToolTip(lblSourceName, aSrc);
@@ -374,6 +375,7 @@ namespace ContentViewer
         // after construction
         public void SetDestination(bool aFile, string aDestination)
         {
+            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(delegate { SetDestination(aFile, aDestination); })); return; }
             PelnoFenUtils.Assert(aDestination != null);
             lblDestinationName.Text = aDestination;
             toolTip1.SetToolTip(lblDestinationName, aDestination);
@@ -602,6 +604,7 @@ namespace ContentViewer
 
         public void SetForFileMigration()
         {
+            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(SetForFileMigration)); return; }
             Text = "TelleRia - File migration";
             lblSrcDir.Text = "source file:";
             lblDestDir.Text = "destination file:";
@@ -627,12 +630,14 @@ namespace ContentViewer
 
         public void SetForTableCSVFileMigration()
         {
+            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(SetForTableCSVFileMigration)); return; }
             Text = "TelleRia - Table CSV file migration";
             lblSrcDir.Text = "source file:"; // acest apel e inainte de setarea valorii proprietatii
         }
 
         public void MigrationStatusChanged(object sender, WorkProgressEventArgs aEvtArgs)
         {
+            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(delegate { MigrationStatusChanged(sender, aEvtArgs); })); return; }
             // Maximum is set before Value, since a Value outside Minimum..Maximum throws.
             pgbProgress.Minimum = 0;
             pgbProgress.Maximum = aEvtArgs.TotalItems;
@@ -641,6 +646,7 @@ namespace ContentViewer
         
         public void MigrationStatusChanged1(object sender, WorkProgressEventArgs1 aEvtArgs)
         {
+            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(delegate { MigrationStatusChanged1(sender, aEvtArgs); })); return; }
             progressBar1.Minimum = 0;
             progressBar1.Maximum = aEvtArgs._totalItems;
             progressBar1.Value = aEvtArgs._currentItem;

@@ -351,8 +351,8 @@ namespace TelleRia{
 		public static XmlDocument ConvertCSV(string aDocPath,int aEncoding,bool aHeadings){
 			PelnoFenUtils.Assert(aDocPath!=null);
 			PelnoFenUtils.Assert(aEncoding>0);
-			aDocPath=ProcessExcelSheetPath(aDocPath);
 			aEncoding=ExcelSheetEncoding(aDocPath,aEncoding);
+			aDocPath=ProcessExcelSheetPath(aDocPath);
 			StreamReader sr=new StreamReader(aDocPath,Encoding.GetEncoding(aEncoding),false);
 			string content=sr.ReadToEnd();
 			sr.Close();
@@ -395,8 +395,8 @@ namespace TelleRia{
 			PelnoFenUtils.Assert(aDocPath!=null);
 			PelnoFenUtils.Assert(aFrom>=0);
 			PelnoFenUtils.Assert(aTo>=aFrom);
-			aDocPath=ProcessExcelSheetPath(aDocPath);
 			aEncoding=ExcelSheetEncoding(aDocPath,aEncoding);
+			aDocPath=ProcessExcelSheetPath(aDocPath);
 			StreamReader sr=new StreamReader(aDocPath,Encoding.GetEncoding(aEncoding),false);
 			string csv_content=sr.ReadToEnd();
 			sr.Close();
@@ -505,8 +505,8 @@ namespace TelleRia{
 		public static Hashtable AnalyzeCSV(string aDocPath,int aEncoding){
 			PelnoFenUtils.Assert(aDocPath!=null);
 			PelnoFenUtils.Assert(aEncoding>0);
-			aDocPath=ProcessExcelSheetPath(aDocPath);
 			aEncoding=ExcelSheetEncoding(aDocPath,aEncoding);
+			aDocPath=ProcessExcelSheetPath(aDocPath);
 			StreamReader sr=new StreamReader(aDocPath,Encoding.GetEncoding(aEncoding),false);
 			string content=sr.ReadToEnd();
 			sr.Close();

@@ -81,7 +81,7 @@ namespace TelleRia {
 			lProc.StartInfo = new System.Diagnostics.ProcessStartInfo(aProgram, aArguments);
 			lProc.Start();
 			lProc.WaitForExit();
-			return lProc.ExitCode;
+			return (lProc.ExitCode >= 232 && lProc.ExitCode <= 237) ? lProc.ExitCode + 768 : lProc.ExitCode;	// Unix keeps 8 bits: link_excel's 1000-1005 arrive as 232-237
 		}
 		public static System.Diagnostics.Process StartProcess(string aProgram, string aArguments) {
 			System.Diagnostics.Process lProc = new System.Diagnostics.Process();
