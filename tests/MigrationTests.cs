@@ -15,8 +15,9 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>The migration jobs, run as frmMain runs them, and the rules they rest on.</summary>
-	public class MigrationTests
+	public class MigrationTests : IDisposable
 	{
+		readonly List<string> dirs = new List<string>();
 		static readonly string Data = Path.Combine(Path.GetDirectoryName(typeof(MigrationTests).Assembly.Location), "data", "migration");
 		const string Order = "my:order[0]/", Item = Order + "my:items[0]/my:item[0]/";
 		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
@@ -99,22 +100,22 @@ namespace Tests
 			mtpl.addMapping(Order + "my:name[0]", "field_Name", TSVType.Field, null);
 			string dest = Path.Combine(dir, "out"), form = aFile ? dest + ".xml" : Path.Combine(dest, "book.xml");
 			Directory.CreateDirectory(dest);
-			Assert.True(Migrate(Save(mtpl, dir, "book.mtpl"), aFile, aFile ? book : dir, aFile ? form : dest).terminated);
-			Assert.Contains("<my:name>Smith, Anna</my:name>", File.ReadAllText(form));
+			frmProgress progress = Migrate(Save(mtpl, dir, "book.mtpl"), aFile, aFile ? book : dir, aFile ? form : dest);
+			Assert.Contains("<my:name>Smith, Anna</my:name>", File.Exists(form) ? File.ReadAllText(form) : progress.errors);
 		}
 
 		[Theory]
-		[InlineData("form", "Destination file is same as mapping destination file in MTPL.")]
-		[InlineData("source", "Cannot load source document: ")]
-		[InlineData("file", "Cannot save destination document: ")]
-		[InlineData("folder", "Destination directory does not exist.")]
-		public void ErrorPathsAreReported(string aCase, string aError)
+		[InlineData(true, null, "form", "Destination file is same as mapping destination file in MTPL.")]
+		[InlineData(true, "none/in.xml", "out.xml", "Cannot load source document: ")]
+		[InlineData(true, null, "/proc/out.xml", "Cannot save destination document: ")]
+		[InlineData(false, null, "/proc", "Cannot write in destination directory")]
+		[InlineData(false, null, "none", "Destination directory does not exist.")]
+		public void ErrorPathsAreReported(bool aFile, string aSrc, string aDest, string aError)
 		{
-			string dir = TempDir(), nowhere = Path.Combine(dir, "none", "out.xml");
-			string dest = aCase == "form" ? Path.Combine(Data, "form.xml") : aCase == "source" ? Path.Combine(dir, "out.xml") : nowhere;
-			frmProgress progress = Migrate(OrderTemplate(dir), aCase != "folder", aCase == "source" ? nowhere : null, dest);
+			string dir = TempDir(), dest = aDest == "form" ? Path.Combine(Data, "form.xml") : Path.Combine(dir, aDest);
+			frmProgress progress = Migrate(OrderTemplate(dir), aFile, aSrc == null ? null : Path.Combine(dir, aSrc), dest);
 			Assert.Contains(aError, progress.exception == null ? progress.errors : progress.exception.Message);
-			Assert.False(File.Exists(dest) && aCase != "form");
+			Assert.True(aDest == "form" || !File.Exists(dest));
 		}
 
 		[Fact]
@@ -233,6 +234,7 @@ namespace Tests
 			}
 			Assert.Equal(aResult, node.text);
 			Assert.Equal(aWarnings, ((ArrayList)migration.progress._warnings[""])?.Count ?? 0);
+			migration.progress.Dispose();
 		}
 
 		[Fact]
@@ -299,12 +301,15 @@ namespace Tests
 
 		static string Problem(Hashtable aErrors) => (string)aErrors["last_error"] ?? (aErrors["warnings"] == null ? null : string.Join(" ", ((ArrayList)aErrors["warnings"]).ToArray()));
 
-		static string TempDir()
+		string TempDir()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "migration" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
+			dirs.Add(dir);
 			return dir;
 		}
+
+		public void Dispose() => dirs.ForEach(d => Directory.Delete(d, true));
 
 		// made as File / New and the mapping menus make it: every mapping type, two VTS columns, one missing field
 		static string OrderTemplate(string aDir)

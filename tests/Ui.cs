@@ -32,8 +32,8 @@ namespace Tests
 						f.DialogResult = (aAnswer == null) ? DialogResult.OK : aAnswer(message);
 						continue;
 					}
-					// Mono's file dialogs read the folder on a thread that fails when the dialog is gone before it ends
-					if (f.GetType().Name.Contains("FileDialog")) Pump(() => false, 1000);
+					// Mono's file and folder dialogs read the folder on a thread that fails when the dialog is gone before it ends
+					if (f.GetType().Name == "DialogForm") Pump(() => false, 1000);
 					if (aDialog != null) aDialog(f);
 					else f.DialogResult = DialogResult.Cancel;
 				}

@@ -2356,7 +2356,7 @@ namespace ContentViewer
 					if (folderWithContent)
 					{
 						if (aOpenResult)
-							PelnoFenUtils.StartProcess ("\"" + aDestination + "\"", "");
+							PelnoFenUtils.StartProcess (aDestination, "");	// no quotes: Mono keeps them in the file name
 					}
 				}
 				catch (Exception exc)
