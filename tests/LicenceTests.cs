@@ -34,6 +34,13 @@ namespace Tests
 			return guids.Select(g => Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\CLSID\{" + g + "}", true)).Where(k => k != null).ToList();
 		}
 
+		/// <summary>Closes the main window as the user does; the next test's frmMain is the program's main form.</summary>
+		static void CloseMain(frmMain aMain)
+		{
+			Ui.Run(() => aMain.Close());
+			typeof(frmMain).GetField("_mainForm", Any).SetValue(null, null);
+		}
+
 		static object Call(object aTarget, string aMethod, params object[] aArgs)
 		{
 			Type type = aTarget as Type ?? aTarget.GetType();
@@ -113,7 +120,7 @@ namespace Tests
 			Assert.StartsWith("TelleRia is running in demo mode. You have 20 file migrations left.", texts.Single());
 			Assert.Equal(new[] { "&File", "&Mapping", "Mig&rate", "&Help" }, main.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
 			main.SetBounds(31, 42, 700, 500);
-			Ui.Run(() => main.Close());
+			CloseMain(main);
 			Assert.Equal(new[] { 31, 42, 700, 500 }, Settings.MainWindowPosition);
 		}
 
@@ -145,7 +152,7 @@ namespace Tests
 			Type shown = null;
 			Ui.Run(() => item("&About").PerformClick(), null, f => { shown = f.GetType(); f.Close(); });
 			Assert.Equal(typeof(frmAbout), shown);
-			Ui.Run(() => main.Close());
+			CloseMain(main);
 		}
 
 		[Fact]
@@ -169,7 +176,7 @@ namespace Tests
 				Assert.NotEqual("", byMenu);
 				Assert.Equal(byMenu, byButton);
 			}
-			Ui.Run(() => main.Close());
+			CloseMain(main);
 		}
 
 		[Fact]
