@@ -493,6 +493,17 @@ namespace ContentViewer
 		}
 		
 		/// <summary>
+		/// Under Mono the other instances are named after the runtime, with TelleRia.exe on their command line.
+		/// </summary>
+		static int NrInstancesUnderMono ()
+		{
+			int nr = 0;
+			foreach (Process proc in Process.GetProcessesByName ("mono-sgen"))
+				try { if (File.ReadAllText ("/proc/" + proc.Id + "/cmdline").Contains ("TelleRia.exe")) nr++; } catch {}
+			return nr;
+		}
+		
+		/// <summary>
 		/// Quits if other incompatible instances of the program are present.
 		/// </summary>
 		static void ExitIfOtherInstancesPresent ()
@@ -505,7 +516,7 @@ namespace ContentViewer
 				Process.GetCurrentProcess().Kill();
 			}
 			
-			if (1 != Process.GetProcessesByName ("TelleRia").Length)
+			if (1 != Process.GetProcessesByName ("TelleRia").Length + NrInstancesUnderMono ())
 			{
 				MessageBox.Show ("You may not start more than one instance of TelleRia 1.0."
 					+ " The program will now exit.", ApplicationSettings.getMessageBoxTitle(),
