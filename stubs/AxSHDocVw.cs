@@ -1,7 +1,8 @@
 // Stand-in for the embedded browser AxSHDocVw.AxWebBrowser (an ActiveX host), written from the callers in src/:
 // it loads the page given to Navigate into an mshtml document and draws the page's tables as rows of cells
 // (nested tables flattened: their rows come as rows of their own); a right click or a double click on a cell
-// raises the document's contextmenu or dblclick event. A page without tables is drawn as its text.
+// raises the document's contextmenu or dblclick event. The text just before a table (a field's name) is drawn
+// above it; a page without tables is drawn as its text.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -38,6 +39,7 @@ namespace AxSHDocVw
 		private string _text;
 		// The cells of the last layout with their rectangles (in page coordinates), for drawing and hitting.
 		private readonly List<KeyValuePair<Rectangle, IHTMLElement>> _cells = new List<KeyValuePair<Rectangle, IHTMLElement>>();
+		private readonly List<KeyValuePair<Point, string>> _labels = new List<KeyValuePair<Point, string>>();
 
 		public event DWebBrowserEvents2_BeforeNavigate2EventHandler BeforeNavigate2;
 		public event DWebBrowserEvents2_DocumentCompleteEventHandler DocumentComplete;
@@ -77,6 +79,7 @@ namespace AxSHDocVw
 		private void LayoutCells()
 		{
 			_cells.Clear();
+			_labels.Clear();
 			_text = null;
 			Dictionary<HtmlNode, List<int>> widths = new Dictionary<HtmlNode, List<int>>();
 			List<KeyValuePair<HtmlNode, List<HtmlNode>>> rows = new List<KeyValuePair<HtmlNode, List<HtmlNode>>>();
@@ -99,6 +102,13 @@ namespace AxSHDocVw
 			foreach (KeyValuePair<HtmlNode, List<HtmlNode>> row in rows)
 			{
 				if (lastTable != null && row.Key != lastTable) y += rowHeight / 2;
+				HtmlNode before = (row.Key == lastTable) ? null : row.Key.PreviousSibling;
+				while (before != null && before.NodeType == HtmlNodeType.Text && before.InnerText.Trim() == "") before = before.PreviousSibling;
+				if (before != null && before.Name != "table" && before.InnerText.Trim() != "")
+				{
+					_labels.Add(new KeyValuePair<Point, string>(new Point(Pad, y), HtmlEntity.DeEntitize(before.InnerText.Trim())));
+					y += rowHeight;
+				}
 				lastTable = row.Key;
 				int x = Pad;
 				for (int i = 0; i < row.Value.Count; i++)
@@ -139,6 +149,8 @@ namespace AxSHDocVw
 			{
 				f.Trimming = StringTrimming.EllipsisCharacter;
 				f.LineAlignment = StringAlignment.Center;
+				foreach (KeyValuePair<Point, string> l in _labels)
+					g.DrawString(l.Value, Font, Brushes.DimGray, new RectangleF(l.Key.X, l.Key.Y, ClientSize.Width, Font.Height + 6), f);
 				foreach (KeyValuePair<Rectangle, IHTMLElement> c in _cells)
 				{
 					if (!c.Key.IntersectsWith(clip)) continue;

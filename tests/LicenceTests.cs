@@ -38,7 +38,7 @@ namespace Tests
 		static void CloseMain(frmMain aMain)
 		{
 			Ui.Run(() => aMain.Close());
-			typeof(frmMain).GetField("_mainForm", Any).SetValue(null, null);
+			Ui.Forget(aMain);
 		}
 
 		static object Call(object aTarget, string aMethod, params object[] aArgs)

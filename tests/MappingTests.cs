@@ -412,7 +412,7 @@ namespace Tests
 		void Stop()
 		{
 			if (main != null && !main.IsDisposed) Ui.Run(main.Close, t => DialogResult.No);
-			typeof(frmMain).GetField("_mainForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			if (main != null) Ui.Forget(main);
 			main = null;
 		}
 

@@ -371,8 +371,9 @@ namespace Tests
 		// a Migrate menu item of a main window, its parameter dialog filled with the template and destination
 		static List<string> RunMenu(string aHandler, string aMTPL, string aDest)
 		{
+			Settings.MigrationTemplateFile = null;	// another test's last template may be gone: the dialog would report it
 			frmMain main = new frmMain(new string[0]);
-			Application.Idle -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), main, "FrmMain_Idle");
+			Ui.Forget(main);
 			List<Form> shown = new List<Form> { main };
 			try {
 				return Ui.Run(() => typeof(frmMain).GetMethod(aHandler, Any).Invoke(main, new object[] { null, EventArgs.Empty }),

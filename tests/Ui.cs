@@ -23,7 +23,8 @@ namespace Tests
 			timer.Interval = 30;
 			timer.Tick += delegate {
 				foreach (Form f in new List<Form>(OpenForms())) {
-					if (!f.Visible || !f.Modal || seen.Contains(f)) continue;
+					// until Mono raised Shown, the form's Load may still come and overwrite what is filled in
+					if (!f.Visible || !f.Modal || seen.Contains(f) || !(bool) ShownRaised.GetValue(f)) continue;
 					seen.Add(f);
 					FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 					if (text != null) {
@@ -44,6 +45,8 @@ namespace Tests
 			return texts;
 		}
 
+		static readonly FieldInfo ShownRaised = typeof(Form).GetField("shown_raised", BindingFlags.NonPublic | BindingFlags.Instance);
+
 		static IEnumerable<Form> OpenForms()
 		{
 			foreach (Form f in Application.OpenForms) yield return f;
@@ -57,6 +60,16 @@ namespace Tests
 				Application.DoEvents();
 				System.Threading.Thread.Sleep(10);
 			}
+		}
+
+		/// <summary>
+		/// Lets go of a main window that a test is done with, as the ended program would: its idle
+		/// handler, which otherwise keeps taking the focus, and the program's main-form pointer.
+		/// </summary>
+		public static void Forget(ContentViewer.frmMain aMain)
+		{
+			Application.Idle -= (EventHandler) Delegate.CreateDelegate(typeof(EventHandler), aMain, "FrmMain_Idle");
+			typeof(ContentViewer.frmMain).GetField("_mainForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		/// <summary>Clicks a button as the user does: the form is shown first.</summary>
