@@ -103,10 +103,11 @@ namespace AxSHDocVw
 			{
 				if (lastTable != null && row.Key != lastTable) y += rowHeight / 2;
 				HtmlNode before = (row.Key == lastTable) ? null : row.Key.PreviousSibling;
-				while (before != null && before.NodeType == HtmlNodeType.Text && before.InnerText.Trim() == "") before = before.PreviousSibling;
-				if (before != null && before.Name != "table" && before.InnerText.Trim() != "")
+				while (before != null && before.NodeType != HtmlNodeType.Element) before = before.PreviousSibling;
+				string label = (before == null || before.Name == "table") ? "" : CellText(_doc.Wrap(before));
+				if (label != "")
 				{
-					_labels.Add(new KeyValuePair<Point, string>(new Point(Pad, y), HtmlEntity.DeEntitize(before.InnerText.Trim())));
+					_labels.Add(new KeyValuePair<Point, string>(new Point(Pad, y), label));
 					y += rowHeight;
 				}
 				lastTable = row.Key;

@@ -1604,9 +1604,7 @@ namespace ContentViewer
 				{
 					strFileFrom = Path.GetFullPath(strFileFrom);
 				} catch (Exception exc) {throw new Exception("Invalid source file: " + exc.Message);}
-				// a workbook is given (as for a table CSV): the template's sheet of it
-				if (Code.IsExcelSheetPath(_migrationPattern.HtmlFilePath))
-					strFileFrom = strFileFrom + @"::" + Code.SheetName(_migrationPattern.HtmlFilePath);
+				strFileFrom = TemplateSheetOf(strFileFrom);	// a workbook is given (as for a table CSV)
 				
 				progress.SetForFileMigration();
 				progress.SetSource(strFileFrom);

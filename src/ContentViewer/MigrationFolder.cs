@@ -36,12 +36,9 @@ namespace ContentViewer
 			if (tableCSV)
 				for (int i = 0; i < files.Count; i++)
 				{
-					string source = (string)files[i];
-					if (Code.IsExcelSheetPath(_migrationPattern.HtmlFilePath))
-						source = source + @"::" + Code.SheetName(_migrationPattern.HtmlFilePath);
 					try
 					{
-						nrRows[i] = (int)Code.AnalyzeCSV(source, _migrationPattern.encoding)["nr_rows"];
+						nrRows[i] = (int)Code.AnalyzeCSV(TemplateSheetOf((string)files[i]), _migrationPattern.encoding)["nr_rows"];
 						if (_migrationPattern.headings && nrRows[i] > 1) nrRows[i]--;	// as in Code.ConvertCSVTable
 					}
 					catch
@@ -67,12 +64,15 @@ namespace ContentViewer
 				else
 				{
 					ProgressFile(file, i + 1, files.Count);
-					string source = file;
-					if (Code.IsExcelSheetPath(_migrationPattern.HtmlFilePath))
-						source = source + @"::" + Code.SheetName(_migrationPattern.HtmlFilePath);
-					MigrateFileContent(source, strFolderTo + "\\" + Path.GetFileNameWithoutExtension(file) + ".xml", dom);
+					MigrateFileContent(TemplateSheetOf(file), strFolderTo + "\\" + Path.GetFileNameWithoutExtension(file) + ".xml", dom);
 				}
 			}
+		}
+
+		// a workbook given for a template whose source is an Excel sheet: that sheet of it; else the file itself
+		string TemplateSheetOf(string aFile)
+		{
+			return Code.IsExcelSheetPath(_migrationPattern.HtmlFilePath) ? aFile + @"::" + Code.SheetName(_migrationPattern.HtmlFilePath) : aFile;
 		}
 	}
 }
