@@ -1,12 +1,15 @@
 // Stand-in for the InfoPath host (Microsoft.Office.Interop.InfoPath and .Xml), written from the callers in src/.
 // It opens .xml forms into the MSXML2 replacement. A form opened on a UI (STA) thread shows in a small window with
-// a tree of its elements and attributes; the node picked there is the view's current field. Forms opened on other
-// threads (migrations) get no window, and changes to a window from another thread are posted to its own thread.
+// a tree of its elements and attributes; the node picked there is the view's current field, and the box under the
+// tree sets the picked field's value. The window stays usable while the program shows a modal dialog, as InfoPath,
+// a program of its own, does. Forms opened on other threads (migrations) get no window, and changes to a window from
+// another thread are posted to its own thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -198,10 +201,16 @@ namespace Microsoft.Office.Interop.InfoPath
 			tree.Nodes.Add(Item(doc.dom.Doc.DocumentElement));
 			tree.ExpandAll();
 			tree.SelectedNode = items[pick];
-			tree.AfterSelect += (s, e) => pick = (XmlNode)e.Node.Tag;
+			TextBox value = new TextBox { Dock = DockStyle.Bottom, ReadOnly = true };
+			tree.AfterSelect += (s, e) => { pick = (XmlNode)e.Node.Tag; value.ReadOnly = !IsField(pick); value.Text = value.ReadOnly ? "" : pick.InnerText; };
+			// the picked field's value, as the user types it
+			value.TextChanged += (s, e) => { if (!value.ReadOnly && pick.InnerText != value.Text) pick.InnerText = value.Text; };
 			form = new Form { Text = doc.URI, Width = 320, Height = 480 };
 			form.Controls.Add(tree);
+			form.Controls.Add(value);
 			form.FormClosed += (s, e) => XDocuments.Forget(doc);
+			// out of Mono's list of open forms, which a modal dialog of the program would disable: InfoPath is a program of its own
+			form.Shown += (s, e) => typeof(System.Windows.Forms.Application).GetMethod("RemoveForm", BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, new object[] { form });
 			form.Show();
 		}
 

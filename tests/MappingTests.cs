@@ -109,6 +109,8 @@ namespace Tests
 				"Field " + Qty + " my:order[0]/my:amount[0] special text",
 				"Field " + Date + " my:order[0]/my:date[0] date / time" }, Mappings());
 			Assert.Equal("true", Doc.MigrationTemplateSchema.GetLastMappingInfo("check")["destOnValue"]);
+			Hashtable check = Doc.MigrationTemplateSchema.GetMapping(R + "my:active[0]", Qty, TSVType.Field);
+			Assert.Equal(new object[] { "true", "false" }, new[] { check["destOnValue"], check["destOffValue"] });
 			Assert.Equal("dd/MM/yyyy", Doc.MigrationTemplateSchema.GetLastMappingInfo("date / time")["srcValue"]);
 			Assert.All(new[] { Pen, Ink, Qty, Date }, id => Assert.NotEqual("", Cell(id).style.backgroundImage));
 			Assert.Equal("", Cell(More).style.backgroundImage);
@@ -432,13 +434,25 @@ namespace Tests
 			return Run(() => m.Invoke(main, aArgs), aAnswer, aFill);
 		}
 
-		List<string> MapCheck(string aId, string aPath, string aOn)
+		/// <summary>Maps as check box, its destination values set in the form window and taken with the dialog's buttons.</summary>
+		List<string> MapCheck(string aId, string aPath, string aOn, string aOff = "false")
 		{
 			Pick(aPath);
 			return Call("MapAsCheckBox", new object[] { aId, TSVType.Field }, null, d => {
-				((frmMapAsCheckBox)d).txtDestinationOnValue.Text = aOn;
-				((frmMapAsCheckBox)d).takenIPathOnValue = ((frmMapAsCheckBox)d).takenIPathOffValue = true;
+				TypeValue(aOn);
+				((IButtonControl)d.Controls["btnTakeIPathOnValue"]).PerformClick();
+				TypeValue(aOff);
+				((IButtonControl)d.Controls["btnTakeIPathOffValue"]).PerformClick();
+				// values not taken: the dialog would refuse OK and stay open
+				if (((frmMapAsCheckBox)d).txtDestinationOffValue.Text != aOff) d.DialogResult = DialogResult.Cancel;
 			});
+		}
+
+		/// <summary>Types the picked field's value in the form window, as the user does in InfoPath.</summary>
+		void TypeValue(string aValue)
+		{
+			Form window = (Form)typeof(Microsoft.Office.Interop.InfoPath.View).GetField("form", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Doc.InfoPathDocument.Doc.View);
+			if (window.Enabled) window.Controls.OfType<TextBox>().Single().Text = aValue;		// a window that a dialog disabled takes no typing
 		}
 
 		List<string> New(string aSource, Action<frmCSVOptions> aOptions = null)
