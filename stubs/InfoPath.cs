@@ -1,12 +1,14 @@
 // Stand-in for the InfoPath host (Microsoft.Office.Interop.InfoPath and .Xml), written from the callers in src/.
-// It opens .xml forms into the MSXML2 replacement. A form opened on a UI (STA) thread shows in a small window with
-// a tree of its elements and attributes; the node picked there is the view's current field, and the box under the
+// It opens .xml forms into the MSXML2 replacement, and makes new forms from the template.xml that a form template
+// (.xsn, a cabinet file) holds, unpacked with Debian's gcab. A form opened on a UI (STA) thread shows in a small window
+// with a tree of its elements and attributes; the node picked there is the view's current field, and the box under the
 // tree sets the picked field's value. The window stays usable while the program shows a modal dialog, as InfoPath,
 // a program of its own, does. Forms opened on other threads (migrations) get no window, and changes to a window from
 // another thread are posted to its own thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -69,13 +71,31 @@ namespace Microsoft.Office.Interop.InfoPath
 
 		internal _XDocument(string aLocation, string aURI)
 		{
-			if (aLocation.EndsWith(".xsn", StringComparison.OrdinalIgnoreCase))
-				throw new NotSupportedException("The InfoPath stand-in opens forms (.xml) only, not the form template " + aLocation + ".");
-			dom.Doc.Load(aLocation);
+			if (aLocation.EndsWith(".xsn", StringComparison.OrdinalIgnoreCase)) LoadTemplate(aLocation);
+			else dom.Doc.Load(aLocation);
 			URI = aURI;
 			Solution = new Solution { URI = new Uri(Path.GetFullPath(aLocation)).AbsoluteUri };
 			View = new View(this);
 			window = new Window2(View);
+		}
+
+		/// <summary>A new form from the template.xml that a form template (.xsn, a cabinet file) holds, unpacked with gcab.</summary>
+		void LoadTemplate(string aXsn)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(dir);
+			try {
+				ProcessStartInfo gcab = new ProcessStartInfo("gcab", "-x -C \"" + dir + "\" \"" + aXsn + "\"") { UseShellExecute = false, RedirectStandardError = true };
+				using (Process p = Process.Start(gcab)) {
+					string error = p.StandardError.ReadToEnd();
+					p.WaitForExit();
+					if (p.ExitCode != 0) throw new IOException("Cannot unpack the form template " + aXsn + ": " + error.Trim());
+				}
+				string template = Path.Combine(dir, "template.xml");
+				if (!File.Exists(template)) throw new FileNotFoundException("The form template " + aXsn + " holds no template.xml.");
+				dom.Doc.Load(template);
+			}
+			finally { Directory.Delete(dir, true); }
 		}
 
 		public string URI { get; private set; }

@@ -65,6 +65,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewMappingOntoAFormTemplateSavesTheNewFormAsXml()
+		{
+			Start();
+			Assert.Equal(new[] { "Error loading mapping destination file: The form template " + P("notemplate.xsn") + " holds no template.xml." },
+				New("people.csv", null, "notemplate.xsn"));
+			Assert.Null(Doc);
+			// the warning is answered with its default, Save as .xml file
+			Assert.Empty(New("people.csv", null, "form.xsn", P("new.xml")));
+			Assert.Equal(new[] { P("new.xml"), P("new.xml") }, new[] { Doc.DestinationPath, Doc.MigrationTemplateSchema.FormFilePath });
+			Assert.Equal(P("new.xml"), Doc.InfoPathDocument.Doc.URI);
+			Assert.Equal(new Uri(P("form.xsn")).AbsoluteUri, Doc.InfoPathDocument.Doc.Solution.URI);
+			XmlDocument saved = new XmlDocument();
+			saved.Load(P("new.xml"));
+			Assert.Equal(2, saved.GetElementsByTagName("my:item").Count);
+		}
+
+		[Fact]
 		public void DoubleClickMapsACellAsTextToTheCurrentField()
 		{
 			Start();
@@ -455,14 +472,16 @@ namespace Tests
 			if (window.Enabled) window.Controls.OfType<TextBox>().Single().Text = aValue;		// a window that a dialog disabled takes no typing
 		}
 
-		List<string> New(string aSource, Action<frmCSVOptions> aOptions = null)
+		/// <summary>File / New onto aForm; a file dialog (saving a new form as XML) is given aSaveAs.</summary>
+		List<string> New(string aSource, Action<frmCSVOptions> aOptions = null, string aForm = "form.xml", string aSaveAs = null)
 		{
 			return Call("mnuFileMenuNew_Click", new object[2], null, d => {
 				if (d is frmNewMappingTemplate n) {
 					n.txtFieldsTemplate.Text = P(aSource);
-					n.txtInfoPathTemplate.Text = P("form.xml");
+					n.txtInfoPathTemplate.Text = P(aForm);
 				}
 				if (d is frmCSVOptions c && aOptions != null) aOptions(c);
+				if (aSaveAs != null && d.GetType().Name == "DialogForm") FileName(aSaveAs)(d);
 			});
 		}
 

@@ -40,6 +40,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FileMigrationOntoAFormTemplateStartsFromItsTemplateXml()
+		{
+			string dir = TempDir(), dest = Path.Combine(dir, "out.xml");
+			MigrationPattern mtpl = Template("order.xml");
+			mtpl.FormFilePath = Path.Combine(Data, "form.xsn");
+			mtpl.addMapping(Order + "my:name[0]", "field_name", TSVType.Field, null);
+			Assert.True(Migrate(Save(mtpl, dir, "xsn.mtpl"), true, null, dest).terminated);
+			Assert.Contains("<my:name>Anna Smith</my:name>", File.ReadAllText(dest));
+		}
+
+		[Fact]
 		public void MigrateRecordWritesOneFormForTheRow()
 		{
 			string dir = TempDir(), dest = Path.Combine(dir, "bob.xml");

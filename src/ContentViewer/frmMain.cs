@@ -1910,7 +1910,7 @@ namespace ContentViewer
 			{
 				_openedDocument = aNewDoc;
 				_openedDocument.MigrationTemplateSchema.HtmlFilePath = strHtmlFilePath;
-				_openedDocument.MigrationTemplateSchema.FormFilePath = strXMLFilePath;
+				_openedDocument.MigrationTemplateSchema.FormFilePath = _openedDocument.DestinationPath;
 
 				SetSrcDestDocText (srcDoc, strHtmlFilePath);
 				SetSrcDestDocText (destDoc, _openedDocument.DestDocURI);
