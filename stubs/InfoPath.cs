@@ -4,7 +4,7 @@
 // with a tree of its elements and attributes; the node picked there is the view's current field, and the box under the
 // tree sets the picked field's value. The window stays usable while the program shows a modal dialog, as InfoPath,
 // a program of its own, does. Forms opened on other threads (migrations) get no window, and changes to a window from
-// another thread are posted to its own thread.
+// another thread are posted to its own thread. An application object that has quit answers no more calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,9 +28,12 @@ namespace Microsoft.Office.Interop.InfoPath
 
 	public class Application
 	{
-		public XDocuments XDocuments => new XDocuments();
-		public Windows Windows => new Windows(XDocuments.List().Select(d => d.window));
-		public void Quit(bool bForce) { foreach (_XDocument d in XDocuments.List()) XDocuments.Close(d); }
+		bool quit;
+		public XDocuments XDocuments => quit ? throw Gone() : new XDocuments();
+		public Windows Windows => quit ? throw Gone() : new Windows(XDocuments.List().Select(d => d.window));
+		public void Quit(bool bForce) { foreach (_XDocument d in XDocuments.List()) XDocuments.Close(d); quit = true; }
+		// an application that has quit answers no more calls, as a released COM server
+		static Exception Gone() => new System.Runtime.InteropServices.COMException("The InfoPath application has quit.");
 	}
 
 	public class ApplicationClass : Application { }

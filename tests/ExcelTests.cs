@@ -50,6 +50,11 @@ namespace Tests
 				Assert.False(PelnoFenCode.ExcelSheetExists(Book + "::Nope", true));
 				Assert.False(PelnoFenCode.ExcelSheetExists(Path.Combine(Path.GetTempPath(), "none.xls") + "::People", true));
 				Assert.True(PelnoFenCode.ExcelSheetExists(Book + "::Stock", true));
+				// a workbook that cannot be read: the helper's error code is no sheet
+				string bad = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xls");
+				File.WriteAllText(bad, "no workbook");
+				try { Assert.False(PelnoFenCode.ExcelSheetExists(bad + "::People", false)); }
+				finally { File.Delete(bad); }
 			} finally { PelnoFenCode.SetWbkToBeClosed(null); }
 		}
 

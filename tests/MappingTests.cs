@@ -336,9 +336,10 @@ namespace Tests
 		[Theory]
 		[InlineData(true, "field_Note", "say \"a\"", 4)]
 		[InlineData(false, "field_field_5", "Anna Smith", 8)]
+		[InlineData(false, "field_field_7", "\u00A0", 8)]
 		public void ConvertCSVGivesOneFieldPerValue(bool aHeadings, string aId, string aValue, int aCount)
 		{
-			File.WriteAllText(P("q.csv"), "Name,Note,,Amount\nAnna Smith,\"say \"\"a\"\"\",,\"1,250.50\"\n");
+			File.WriteAllText(P("q.csv"), "Name,Note,,Amount\nAnna Smith,\"say \"\"a\"\"\",\"\",\"1,250.50\"\n");
 			XmlDocument doc = PelnoFenCode.ConvertCSV(P("q.csv"), 1252, aHeadings);
 			Assert.Equal(aValue, doc.SelectSingleNode("//td[@id='" + aId + "']").InnerText);
 			Assert.Equal(aCount, doc.SelectNodes("//td").Count);

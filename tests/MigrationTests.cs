@@ -263,7 +263,21 @@ namespace Tests
 				InfoPathXDocument.DeleteNodeTypeMarks(dom);
 				Assert.Contains("<my:notes><my:note><my:text>kept</my:text></my:note></my:notes>", dom.xml);
 				Assert.Contains("<my:items><my:item><my:desc></my:desc><my:qty></my:qty></my:item></my:items>", dom.xml);
+				// nodes with no node type mark are no repeated items, and are kept
+				DOMDocumentClass plain = new DOMDocumentClass();
+				plain.loadXML("<a><b><c/></b><b/></a>");
+				PelnoFenCode.RemoveUnchangedVarItems(plain.documentElement, changed);
+				Assert.Equal(2, plain.documentElement.childNodes.length);
 			} finally { doc.Close(); }
+		}
+
+		[Fact]
+		public void ClosingTheLastFormQuitsInfoPath()
+		{
+			InfoPathXDocument doc = new InfoPathXDocument(frmMain.GetIPathDocument_NoTest(Path.Combine(Data, "form.xml")));
+			Assert.Equal(1, frmMain.GetInfoPathApplicationOrThrow().XDocuments.Count);
+			doc.Close();
+			Assert.Equal(0, frmMain.GetInfoPathApplicationOrThrow().XDocuments.Count);
 		}
 
 		[Theory]

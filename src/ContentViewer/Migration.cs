@@ -756,7 +756,7 @@ namespace ContentViewer
             while (v3 < destInfo.Count)
             {
                 string[] item = (string[])destInfo[v3];
-                if (item[0] != null && dateTime.ContainsKey(item[0]))
+                if (item[0] != null && dateTime.ContainsKey(item[0]) && TimeElem(item[0]))
                     ampm_pos = v3;
                 v3++;
             }
@@ -1513,9 +1513,8 @@ namespace ContentViewer
 				try
 				{
 	                InfoPathXDocument.DeleteNodeTypeMarks(migrationDocument.xml);
-					StreamWriter file = new StreamWriter(strFormTo);
-	                file.Write(migrationDocument.xml.xml);
-	                file.Close();
+					using (StreamWriter file = new StreamWriter(strFormTo))
+	                    file.Write(migrationDocument.xml.xml);
 	            }
 				catch (Exception exc)
 	            {
@@ -1828,8 +1827,8 @@ namespace ContentViewer
             string record_normal_file = Utils.ProgramDirectory() + "\\" + Path.GetFileNameWithoutExtension(aFileFrom) + ".xml";
 			try
 			{
-                StreamWriter file = new StreamWriter(record_normal_file, false, Encoding.UTF8);
-                file.Write(record_normal); file.Close();
+                using (StreamWriter file = new StreamWriter(record_normal_file, false, Encoding.UTF8))
+                    file.Write(record_normal);
 				
 				// start migration
                 IXMLDOMDocument domMigPattern = aXMLForMigration;

@@ -494,7 +494,7 @@ namespace ContentViewer
             }
             else if (rdAll.Checked && ShouldSelectRange(property))
             {
-                // The range warning is right-aligned under the range group, and the table warning
+                // The range warning is right-aligned beside the range group, and the table warning
                 // sits at the left under the content group.
                 pictWarning.Left = lblTooMany.Right - pictWarning.Width;
                 lblChoose.Left = pictWarning.Left - lblChoose.Width - 4;

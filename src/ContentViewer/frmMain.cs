@@ -1661,10 +1661,12 @@ namespace ContentViewer
 						MenuItem itemMapTable = new MenuItem ("Map VTS t&able");
 						itemMapTable.Enabled = CanMapTSVTableRow (td, aXSNModelNode);
 						AddFieldMappingItems (itemMapTable, id, TSVType.Table);
+						cm.MenuItems.Add (itemMapTable);
 						
 						MenuItem itemMapRow = new MenuItem ("Map VTS &row");
 						itemMapRow.Enabled = CanMapTSVTableRow (td, aXSNModelNode);
 						AddFieldMappingItems (itemMapRow, id, TSVType.Row);
+						cm.MenuItems.Add (itemMapRow);
 						
 						MenuItem itemMapColumn = new MenuItem ("Map VTS c&olumn");
 						itemMapColumn.Enabled = true;

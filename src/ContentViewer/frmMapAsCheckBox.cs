@@ -385,8 +385,8 @@ namespace ContentViewer
                     error = "Source on and off values are equal.";
                     focus = "txtSourceOnValue";
                 }
-                else if ((aAttr["srcOnCaseIns"] != null)
-                    && (aAttr["srcOffCaseIns"] != null)
+                else if (((aAttr["srcOnCaseIns"] != null)
+                    || (aAttr["srcOffCaseIns"] != null))
                     && srcOnValue.ToUpper().Equals(srcOffValue.ToUpper()))
                 {
                     error = "Source on and off values are case-insensitive-equal.";
@@ -491,7 +491,7 @@ namespace ContentViewer
                 else
                 {
                     string ext = PelnoFenCode.GetExtension(_doc.SourcePath);
-                    if (ext.ToLower().Equals(".xfdf"))
+                    if (ext.ToLower().Equals(".xfdf") && !chkOffValueAnythingElse.Checked)
                     {
                         // For XFDF sources the off value is compared with "Off", using the off
                         // side's case-insensitive setting.

@@ -210,9 +210,9 @@ namespace ContentViewer
                     Activate();
                     return;
                 }
-				frmChooseInfoPathTemplate dlgIP = new frmChooseInfoPathTemplate(txtInfoPathTemplate.Text);
-				if (dlgIP.ShowDialog(this) == DialogResult.OK)
-					txtInfoPathTemplate.Text = dlgIP.mInfoPathTemplateURI;
+				using (frmChooseInfoPathTemplate dlgIP = new frmChooseInfoPathTemplate(txtInfoPathTemplate.Text))
+					if (dlgIP.ShowDialog(this) == DialogResult.OK)
+						txtInfoPathTemplate.Text = dlgIP.mInfoPathTemplateURI;
 			}
 			catch (Exception ex)
 			{
@@ -281,27 +281,31 @@ namespace ContentViewer
                             sheet = si.sheets[0];
                         else
                         {
-                            frmTakeExcelSheet dlg2 = new frmTakeExcelSheet(path, si.sheets);
-                            if (dlg2.ShowDialog(this) != DialogResult.OK)
-                                return;
-                            sheet = dlg2.sheet;
+                            using (frmTakeExcelSheet dlg2 = new frmTakeExcelSheet(path, si.sheets))
+                            {
+                                if (dlg2.ShowDialog(this) != DialogResult.OK)
+                                    return;
+                                sheet = dlg2.sheet;
+                            }
                         }
                         // Example: "book.xls" with sheet "Sheet1" becomes "book.xls::Sheet1".
                         path = path + "::" + sheet;
                     }
                     Cursor.Current = Cursors.WaitCursor;
-                    frmCSVOptions dlg = new frmCSVOptions(path);
-                    if (dlg.ShowDialog(this) != DialogResult.OK)
-                        return;
-
-                    encoding = dlg.GetEncodingNumber();
-                    tableCSV = dlg.rdTable.Checked;
-                    headings = dlg.chkHeadings.Checked;
-                    nrCols = dlg.nrCols;
-                    if (dlg.rdRows.Checked)
+                    using (frmCSVOptions dlg = new frmCSVOptions(path))
                     {
-                        from = dlg.from;
-                        to = dlg.to;
+                        if (dlg.ShowDialog(this) != DialogResult.OK)
+                            return;
+
+                        encoding = dlg.GetEncodingNumber();
+                        tableCSV = dlg.rdTable.Checked;
+                        headings = dlg.chkHeadings.Checked;
+                        nrCols = dlg.nrCols;
+                        if (dlg.rdRows.Checked)
+                        {
+                            from = dlg.from;
+                            to = dlg.to;
+                        }
                     }
                     // The caller reads the composed sheet path from this text box.
                     txtFieldsTemplate.Text = path;

@@ -391,6 +391,8 @@ namespace ContentViewer
                 {
                     components.Dispose();
                 }
+                if (logFile != null)
+                    logFile.Close();
             }
             base.Dispose( disposing );
         }

@@ -175,7 +175,7 @@ namespace TelleRia
 
 				// It is also quit when the only window left is an editor window and no documents
 				// remain open.
-				if (app.Windows.Count == 1 && app.XDocuments.Count == 0 && app.Windows[0].WindowType == XdWindowType.xdEditor)
+				else if (app.Windows.Count == 1 && app.XDocuments.Count == 0 && app.Windows[0].WindowType == XdWindowType.xdEditor)
 					app.Quit(false);
 			}
 		}
@@ -216,9 +216,9 @@ namespace TelleRia
 			PelnoFenUtils.Assert(_doc != null);
 
 			Doc.SaveAs(aPath);
-			// The saved path becomes the new URI, so GetDoc's URI check matches the saved
-			// document.
-			_URI		=	String.Copy(aPath);
+			// The saved document's URI becomes the new URI, so GetDoc's URI check matches the
+			// saved document.
+			_URI		=	String.Copy(_doc.URI);
 			_permPath=  String.Copy(ContentViewer.frmMain.PermanentPath(_doc));
 		}
 
@@ -1050,8 +1050,8 @@ namespace TelleRia
 
          result.viewType				= MarkedNodeType(aNode, encoding);
          // The row depth is read from the same encoding string, so both values come from one mark.
-         // An element with no mark gives a null encoding, which RowDepth asserts against.
-         result.rowDepth				= RowDepth(encoding);
+         // An element with no mark gives a null encoding, and keeps the row depth -1.
+         result.rowDepth				= encoding == null ? -1 : RowDepth(encoding);
 
          return result;
       }

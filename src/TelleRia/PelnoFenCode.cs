@@ -303,11 +303,13 @@ namespace TelleRia{
 			// ProcessCSVStep2 must undo them in the reverse order, "areal" last. Example: "a,b"
 			// becomes "areal,b".
 			string result=aCSV.Replace("a","areal");
-			// A doubled quote "" inside a quoted CSV value stands for one literal quote. It is
-			// hidden as "aquote" before quote pairing, so ReplaceSemicolonsInQuotes does not treat
-			// it as a field boundary.
-			result=result.Replace("\"\"","aquote");
+			// A doubled quote "" inside a quoted CSV value stands for one literal quote. Quote
+			// pairing splits such a value into two adjacent quoted parts, so its commas and
+			// newlines are masked all the same. Then an empty quoted value "" between delimiters
+			// is dropped, and every other doubled quote is hidden as "aquote".
 			result=ReplaceSemicolonsInQuotes(result);
+			result=System.Text.RegularExpressions.Regex.Replace(result,"(?<=^|[,\n])\"\"(?=[,\r\n]|$)","");
+			result=result.Replace("\"\"","aquote");
 			// After the quoted regions are masked, the remaining quote characters are only
 			// delimiters and are dropped. Only then are the escaped quotes restored as single
 			// quotes.
@@ -751,8 +753,8 @@ namespace TelleRia{
 			if(status==0) CloseWorkbook(workbook);
 			else if(status==2) SetWbkToBeClosed(workbook);
 			// Status 0 closes the workbook now. Status 2 keeps it open as pending for a later
-			// export. Only statuses above 1 count as existing.
-			return status>1;
+			// export. Only statuses above 1 that are no error count as existing.
+			return status>1&&error_string==null;
 		}
 		public static int CloseWorkbook(string aWorkbookId){
 			PelnoFenUtils.Assert(aWorkbookId!=null);

@@ -321,7 +321,7 @@ namespace TelleRia {
 			//adjust the min and max first
 			if (lMin.Width > aWidth || lMin.Width == lCrtWidth)
 				lMin.Width = aWidth;
-			if (lMax.Width < aWidth || lMax.Width == lCrtWidth)
+			if (lMax.Width != 0 && (lMax.Width < aWidth || lMax.Width == lCrtWidth))
 				lMax.Width = aWidth;
 			//shrink: must adjust the min first
 			if (aWidth < lCrtWidth) {
@@ -791,16 +791,16 @@ namespace TelleRia {
 			return ReplaceCharacters(aString, aReplaceChar, null);
 		}
 		/// <summary>
-		/// Replacements run one key after another on the growing result, so a string inserted for
-		/// one char can itself be rewritten by a later key; the outcome then depends on the
-		/// dictionary's enumeration order.
+		/// Each char of aString is replaced in one pass, so a string inserted for one char is never
+		/// rewritten by another key.
 		/// </summary>
 		private static string ReplaceCharactersWithStrings(string aString, IDictionary aReplaceWith) {
 			Assert(aString != null);
 			Assert(aReplaceWith != null);
-			foreach(char lC in aReplaceWith.Keys)
-				aString = aString.Replace(new String(lC,1), (string)aReplaceWith[lC]);
-			return aString;
+			StringBuilder lResult = new StringBuilder();
+			foreach(char lC in aString)
+				lResult.Append(aReplaceWith.Contains(lC) ? (string)aReplaceWith[lC] : new String(lC,1));
+			return lResult.ToString();
 		}
 		//	removes all white space characters
 		//
@@ -860,8 +860,11 @@ namespace TelleRia {
 			XmlValidatingReader lValid = new XmlValidatingReader(lReader);
 			lValid.ValidationType = ValidationType.DTD;
 			lValid.ValidationEventHandler += aHandler;
-			aDoc.Load(lValid);
-			lValid.Close();
+			try {
+				aDoc.Load(lValid);
+			} finally {
+				lValid.Close();
+			}
 		}
 		public static void ValidateDoc(XmlDocument aDoc, string aDTDPath) {
 			ValidateDoc(aDoc, aDTDPath, new ValidationEventHandler(XMLValidationCallback));
@@ -1042,7 +1045,7 @@ namespace TelleRia {
 			Assert(aFncName.Length > 0);
 			RunTimeRecord lRec = RecordTime(aFncName);
 			Assert(lRec != null);
-			if (lRec.level == 0) return; //ignored,uninitialized timer, nothing will be accumulated
+			if (lRec == null || lRec.level == 0) return; //ignored,uninitialized timer, nothing will be accumulated
 			
 			if (aCompletely) {
 				lRec.level = 0;		//only this time, from now on, everything should work decent
@@ -1140,9 +1143,11 @@ namespace TelleRia {
 			Microsoft.Win32.RegistryKey lAppKey = lRootKey.OpenSubKey("InfoPath.ExternalApplication\\CLSID");
 			if (lAppKey == null) return false;
 			string lValue = lAppKey.GetValue("").ToString();
+			lAppKey.Close();
 			Microsoft.Win32.RegistryKey lKey = lRootKey.OpenSubKey("CLSID\\" + lValue + "\\LocalServer32");
 			if (lKey == null) return false;
 			string lStrFileName = lKey.GetValue("").ToString();
+			lKey.Close();
 			System.Diagnostics.Process[] lProcesses = System.Diagnostics.Process.GetProcesses();
 			foreach(System.Diagnostics.Process lProc in lProcesses) {
 				try {
