@@ -391,10 +391,10 @@ namespace ContentViewer
 		{
 			get
 			{
-				string DestDocURI = _infoPathDocument.Doc.URI;
-				if (frmMain.IsTempIPathURI(DestDocURI))
-					DestDocURI = _destinationPath + " [" + DestDocURI + "]";
-				return DestDocURI;
+				string uri = _infoPathDocument.Doc.URI;
+				if (frmMain.IsTempIPathURI(uri))
+					uri = _destinationPath + " [" + uri + "]";
+				return uri;
 			}
 		}
 
@@ -455,17 +455,17 @@ namespace ContentViewer
 		public static string FieldTemplateFilterPttrn(string aExt)
 		{
 			string theUpperExt = "*" + aExt.ToUpper();
-			int i, theFoundExt;
+			int i, theFoundPos;
 			for (i = 0; i < _fieldTemplateFilterPatterns.Length; ++i)
 			{
-				theFoundExt = _fieldTemplateFilterPatterns[i].IndexOf(theUpperExt);
-				if (theFoundExt >= 0)
+				theFoundPos = _fieldTemplateFilterPatterns[i].IndexOf(theUpperExt);
+				if (theFoundPos >= 0)
 				{
-					if (theFoundExt + theUpperExt.Length
+					if (theFoundPos + theUpperExt.Length
 						== _fieldTemplateFilterPatterns[i].Length)
 						break;						
 					else
-						if (_fieldTemplateFilterPatterns[i][theFoundExt+theUpperExt.Length]
+						if (_fieldTemplateFilterPatterns[i][theFoundPos+theUpperExt.Length]
 							== ';')
 							break;
 				}
@@ -526,10 +526,10 @@ namespace ContentViewer
 		/// The pattern must be loaded before the source and destination paths are read from it. A
 		/// fresh pattern replaces any earlier one, including unsaved mappings.
 		/// </summary>
-		public void Load(string aDestPath)
+		public void Load(string aPath)
 		{
-			PelnoFenUtils.Assert(aDestPath != null);
-			_migrationTemplateFile = aDestPath;
+			PelnoFenUtils.Assert(aPath != null);
+			_migrationTemplateFile = aPath;
 			_migrationPattern = MigrationFactory.getMigration(ApplicationSettings.getMigrationType());
 			_migrationPattern.loadFromFile(_migrationTemplateFile);
 			_sourcePath = _migrationPattern.HtmlFilePath;

@@ -89,7 +89,7 @@ namespace ContentViewer
 
 		// ---------------------------------------------------------
 
-        //strFilterPattern: stores the filter pattern to be used when retrieving files for display. It will force that only files with the provided extensions will be displayed in the application.
+        //_filterPattern: stores the filter pattern to be used when retrieving files for display. It will force that only files with the provided extensions will be displayed in the application.
 		private IMigrationPattern _migrationPattern = null;
 		private string _filterPattern = "migration schema files (*.mtpl)|*.mtpl";
 		private bool _blnProcessing = true;
@@ -412,19 +412,19 @@ namespace ContentViewer
 			
 			// pruning irrelevant source info
 			ArrayList srcInfo2 = new ArrayList();
-            int v = 0;
-            while (v < aSrcInfo.Count)
+            int i = 0;
+            while (i < aSrcInfo.Count)
             {
-                string[] v2 = (string[])aSrcInfo[v];
-                Assert(v2.Length == 2);
-                if (v2[0] != null)
+                string[] item = (string[])aSrcInfo[i];
+                Assert(item.Length == 2);
+                if (item[0] != null)
                 {
-                    if (dateTime.ContainsKey(v2[0]))
-                        srcInfo2.Add(v2);
-                    if (v2[0].Equals("year"))
-                      srcYearFormat = v2[1];
+                    if (dateTime.ContainsKey(item[0]))
+                        srcInfo2.Add(item);
+                    if (item[0].Equals("year"))
+                      srcYearFormat = item[1];
                 }
-                v++;
+                i++;
             }
 			
 			aSrcInfo = srcInfo2;
@@ -574,14 +574,14 @@ namespace ContentViewer
 			
 			// making table of required items (i.e. mentioned in source mapping)
 			Hashtable required = new Hashtable();
-            int v4 = 0;
-            while (v4 < srcInfo.Count)
+            int i = 0;
+            while (i < srcInfo.Count)
             {
-                string[] v5 = (string[])srcInfo[v4];
-                Assert(v5.Length == 2);
-                if (v5[0] != null)
-                    required[v5[0]] = "req";
-                v4++;
+                string[] item = (string[])srcInfo[i];
+                Assert(item.Length == 2);
+                if (item[0] != null)
+                    required[item[0]] = "req";
+                i++;
             }
 			
 			
@@ -675,25 +675,25 @@ namespace ContentViewer
 			          ,usePM = aAttrs["PM"] != null || aAttrs["PM_small"] != null;
 
 			// Using actual source data if available (stored in aPrevValues if error occurs)
-            int v = 0;
-            while (v < destInfo.Count)
+            int j = 0;
+            while (j < destInfo.Count)
             {
-                string[] v2 = (string[])destInfo[v];
-                Assert(v2.Length == 2);
-                if (v2[0] != null)
+                string[] item = (string[])destInfo[j];
+                Assert(item.Length == 2);
+                if (item[0] != null)
 				{
 
-					if (dateTime.ContainsKey(v2[0]))
+					if (dateTime.ContainsKey(item[0]))
 					{
-						destItems[v2[0]] = dateTime[v2[0]];
-						if ((int)dateTime[v2[0]] == -1 && aPrevValues != null) 
+						destItems[item[0]] = dateTime[item[0]];
+						if ((int)dateTime[item[0]] == -1 && aPrevValues != null) 
 						{
-							destItems[v2[0]] = aPrevValues[v2[0]];
-							if (v2[0].Equals("year")) srcYearFormat = (string)aPrevValues["yearFormat"];
+							destItems[item[0]] = aPrevValues[item[0]];
+							if (item[0].Equals("year")) srcYearFormat = (string)aPrevValues["yearFormat"];
 						}
 					}
 				}
-                v++;
+                j++;
             }
 			
 			// Evaluate or supply "missing" destination items
@@ -752,28 +752,28 @@ namespace ContentViewer
 
 			// position of "am"/"pm" in destInfo (-1 irrelevant)
 			int ampm_pos = -1;
-			int v3 = 0;
-            while (v3 < destInfo.Count)
+			int k = 0;
+            while (k < destInfo.Count)
             {
-                string[] item = (string[])destInfo[v3];
+                string[] item = (string[])destInfo[k];
                 if (item[0] != null && dateTime.ContainsKey(item[0]) && TimeElem(item[0]))
-                    ampm_pos = v3;
-                v3++;
+                    ampm_pos = k;
+                k++;
             }
 			
 			// Construct destination value for mapping
 			string dest_val = "";
-			int x = 0;
-            while (x < destInfo.Count)
+			int pos = 0;
+            while (pos < destInfo.Count)
             {
-                string[] v2 = (string[])destInfo[x];
-                if (v2[0] == null)
-                    dest_val += v2[1];
-                else if (dateTime.ContainsKey(v2[0]))
+                string[] item = (string[])destInfo[pos];
+                if (item[0] == null)
+                    dest_val += item[1];
+                else if (dateTime.ContainsKey(item[0]))
                 {
-                    int destNr = (int)destItems[v2[0]];
+                    int destNr = (int)destItems[item[0]];
                     string destString = "";
-                    if (v2[0].Equals("year"))
+                    if (item[0].Equals("year"))
                     {
                         if (destNr == -1) destString = "0";
                         else
@@ -781,19 +781,19 @@ namespace ContentViewer
                             // A year taken from aPrevValues writes its warnings to a scratch
                             // table, so they are not reported again for this field.
                             Hashtable error = (int)dateTime["year"] != -1 ? aErrors : new Hashtable();
-                            destString = BuildYear(destNr, srcYearFormat, v2[1], error);
+                            destString = BuildYear(destNr, srcYearFormat, item[1], error);
                         }
                     }
-                    else if (v2[0].Equals("month") && destMonths != null)
+                    else if (item[0].Equals("month") && destMonths != null)
                         destString = destMonths[frmMapAsDateTime._months[destNr-1]].ToString();
-                    else destString = BuildDateTimeItem(destNr, v2[1], v2[0], aErrors);
+                    else destString = BuildDateTimeItem(destNr, item[1], item[0], aErrors);
                     dest_val += destString;
                 }
-                if (useAM && x == ampm_pos)
+                if (useAM && pos == ampm_pos)
                     dest_val += aAttrs["AM"] != null ? "AM" : "am";
-                if (usePM && x == ampm_pos)
+                if (usePM && pos == ampm_pos)
                     dest_val += aAttrs["PM"] != null ? "PM" : "pm";
-                x++;
+                pos++;
             }
 			return dest_val;
 		}
@@ -878,7 +878,7 @@ namespace ContentViewer
 
 			if (removedHash.Count > 0)
 			{
-				SortedList order = Utils.Order((ICollection)removedHash.Keys, (Utils.OrderFunction)Order);
+				SortedList order = Utils.Order(removedHash.Keys, (Utils.OrderFunction)Order);
 				string text = "Non-numerical characters removed: ";
 				for (int i = 0; i < order.Count; i++)
 				{
@@ -910,8 +910,8 @@ namespace ContentViewer
 				string decSepChar = aDecSep.Equals("dot") ? "." : ",";
 				if (Utils.NrOfOccurences(aText, decSepChar) > 1)
 					{ ReportError(aErrors, "Decimal separator occurs more than once."); return null; }
-				string deciSepChar = aDecSep.Equals("dot") ? "," : ".";
-				aText = aText.Replace(deciSepChar, ""); aText = aText.Replace(decSepChar, ".");
+				string otherSepChar = aDecSep.Equals("dot") ? "," : ".";
+				aText = aText.Replace(otherSepChar, ""); aText = aText.Replace(decSepChar, ".");
 			}
 			
 			return aText;
@@ -986,12 +986,12 @@ namespace ContentViewer
 			
 			string key = "SW_TelleRia_prevValuesHash";
 			if (aChanged[key] == null) aChanged[key] = new Hashtable();
-			Hashtable xxx_values = (Hashtable)aChanged[key];
-			Hashtable prev_values = (Hashtable)xxx_values[aIPPath];
+			Hashtable prev_values_by_path = (Hashtable)aChanged[key];
+			Hashtable prev_values = (Hashtable)prev_values_by_path[aIPPath];
 
 			if (prev_values == null)
 			{
-				xxx_values[aIPPath] = prev_values = new Hashtable();
+				prev_values_by_path[aIPPath] = prev_values = new Hashtable();
 				prev_values["year"] = prev_values["month"] = prev_values["day"] = prev_values["hour"]
 				                    = prev_values["minute"] = prev_values["second"] = -1;
 			}
@@ -1222,8 +1222,8 @@ namespace ContentViewer
             int aResult = 0;
             for (int i = 0; i < aMappings.GetLength(0); i++)
             {
-                TSVType v = MigrationPattern.TSVTypeFromString(aMappings[i, 2]);
-                aResult += (v == TSVType.Column ? 10 : 1);
+                TSVType tsvType = MigrationPattern.TSVTypeFromString(aMappings[i, 2]);
+                aResult += (tsvType == TSVType.Column ? 10 : 1);
             }
             return aResult;
         }
@@ -1397,10 +1397,10 @@ namespace ContentViewer
 			}
 			catch (Exception exc) 
 			{
-				string member_error = "Problems closing InfoPath document: " + exc.Message;
-				progress.ReportError(member_error);
+				string close_error = "Problems closing InfoPath document: " + exc.Message;
+				progress.ReportError(close_error);
 				// no throwing here; we are just cleaning up ...
-				Utils.TreatException(new Exception(member_error));
+				Utils.TreatException(new Exception(close_error));
 			}
 			
 			if (doc_error != null) throw new Exception(doc_error);
@@ -1419,7 +1419,7 @@ namespace ContentViewer
 		#endregion
 
 		// no ErrorSummary, optimised for table CSV
-		private void MigrateFileContent_NoErrSumary(string strFileFrom, string strFormTo, IXMLDOMDocument aDoc)
+		private void MigrateFileContent_NoErrSummary(string strFileFrom, string strFormTo, IXMLDOMDocument aDoc)
 		{
 			Assert(strFileFrom != null); Assert(strFormTo != null); Assert(aDoc != null);
 			
@@ -1484,7 +1484,7 @@ namespace ContentViewer
             {
                 // Each file works on its own copy, so the shared aDoc stays unchanged for the next
                 // file or record.
-                migrationDocument = new MigrationDocument((IXMLDOMDocument)Utils.DuplicateDocument(aDoc), progress);
+                migrationDocument = new MigrationDocument(Utils.DuplicateDocument(aDoc), progress);
             }
 			catch (Exception exc)
             {
@@ -1530,7 +1530,7 @@ namespace ContentViewer
 		// result of explicit source specification has precedence over MTPL
 		private void MigrateFileContent(string strFileFrom, string strFormTo, IXMLDOMDocument aDoc)
 		{
-			MigrateFileContent_NoErrSumary(strFileFrom, strFormTo, aDoc);
+			MigrateFileContent_NoErrSummary(strFileFrom, strFormTo, aDoc);
 			
 			progress.EndFile(Path.GetFileName(strFileFrom), _migrationPattern);
 		}
@@ -1541,7 +1541,7 @@ namespace ContentViewer
 			Assert(_mappings == null);
 			_mappings = _migrationPattern.GetMappings();
 			
-			int nrErrors = 0;
+			int nrValidMappings = 0;
 			for (int i = 0; i < _mappings.GetLength(0); i++)
 			{
 				string error = "";
@@ -1564,7 +1564,7 @@ namespace ContentViewer
 						 	 error = ": missing mapping type.";
 					}
 				}
-				if (mappingOk) nrErrors++;
+				if (mappingOk) nrValidMappings++;
 				else
 				{
 					progress.ReportError("Wrong mapping: <" + _mappings[i, 0] + "; " + _mappings[i, 1]
@@ -1574,15 +1574,15 @@ namespace ContentViewer
 				}
 			}
 
-			string[,] new_mappings = new string[nrErrors, 3];
-			nrErrors = 0;
+			string[,] new_mappings = new string[nrValidMappings, 3];
+			nrValidMappings = 0;
 			for (int i = 0; i < _mappings.GetLength(0); i++)
 				if (_mappings[i, 0] != null)
 				{
-					new_mappings[nrErrors, 0] = _mappings[i, 0];
-					new_mappings[nrErrors, 1] = _mappings[i, 1];
-					new_mappings[nrErrors, 2] = _mappings[i, 2];
-					nrErrors++;
+					new_mappings[nrValidMappings, 0] = _mappings[i, 0];
+					new_mappings[nrValidMappings, 1] = _mappings[i, 1];
+					new_mappings[nrValidMappings, 2] = _mappings[i, 2];
+					nrValidMappings++;
 				}
             _mappings = new_mappings;
 		}
@@ -1831,13 +1831,13 @@ namespace ContentViewer
                     file.Write(record_normal);
 				
 				// start migration
-                IXMLDOMDocument domMigPattern = aXMLForMigration;
+                IXMLDOMDocument dom = aXMLForMigration;
                 if (aXMLForMigration == null)
                 {
-                    domMigPattern = XMLForMigration(aDoc);
+                    dom = XMLForMigration(aDoc);
                     GetAndTestMappings();
                 }
-				MigrateFileContent(record_normal_file, aFormTo, domMigPattern);
+				MigrateFileContent(record_normal_file, aFormTo, dom);
 			}
 			finally
 			{
@@ -1869,8 +1869,7 @@ namespace ContentViewer
 			bool empty = true;
 			
 			// go straight through TD-s, cut off _nr and fill XML doc with TD information
-			mshtml.IHTMLDocument2 ihtmldocument2 = doc;
-		    mshtml.IHTMLElementCollection tds = (IHTMLElementCollection)ihtmldocument2.all.tags("td");
+		    mshtml.IHTMLElementCollection tds = (IHTMLElementCollection)doc.all.tags("td");
 		    foreach (IHTMLElement td in tds)
 			{
 				string id = Utils.StringNZ(td.id);

@@ -180,7 +180,7 @@ public class MigrationPattern : IMigrationPattern
         String strTemp = Mapping(strHtmlKey, strIpKey, aTSVType);
         // The key must be built the same way addMapping built it, with already standardised id and
         // path, or the lookup misses.
-        return ((Hashtable)_mappings1[strTemp]);
+        return ((Hashtable)_mappingAttributes[strTemp]);
     }
 
     public Hashtable GetMapping(String strIpKey, String strHtmlKey,
@@ -397,11 +397,11 @@ public class MigrationPattern : IMigrationPattern
 		{
 			// Both tables use the same key, and an existing key is overwritten, so adding a
 			// duplicate replaces its attributes.
-			String[] strraySimple = new String[3] { aHTMLKey, aIPathKey,
+			String[] strArraySimple = new String[3] { aHTMLKey, aIPathKey,
                                                 aTSVType.ToString()};
             String strKey = Mapping(aHTMLKey, aIPathKey, aTSVType);
-            _mappings[strKey] = strraySimple;
-			_mappings1[strKey] = hashTemp;
+            _mappings[strKey] = strArraySimple;
+			_mappingAttributes[strKey] = hashTemp;
 		}
 		catch(NotSupportedException except)
 		{
@@ -436,12 +436,12 @@ public class MigrationPattern : IMigrationPattern
             {
                 bool boolTemp = _mappings.Count > 0;
                 _mappings.Clear();
-                _mappings1.Clear();
+                _mappingAttributes.Clear();
                 return boolTemp;
             }
             PelnoFenUtils.Assert(aSrcDest.Equals("src") || (aSrcDest.Equals("dest")));
             Hashtable hashTempMappings = new Hashtable();
-            Hashtable hashTempMappings1 = new Hashtable();
+            Hashtable hashTempAttributes = new Hashtable();
             foreach (object objTemp in _mappings.Values)
             {
                 String[] strArrayAux = (String[])objTemp;
@@ -456,14 +456,14 @@ public class MigrationPattern : IMigrationPattern
                 hashTempMappings.Add(strKey, strArrayAux);
                 // The attribute table is rebuilt beside the entry table so both keep exactly the
                 // same keys.
-                hashTempMappings1.Add(strKey, _mappings1[strKey]);
+                hashTempAttributes.Add(strKey, _mappingAttributes[strKey]);
             }
             // True only if at least one mapping was dropped.
             bool boolRet = hashTempMappings.Count < _mappings.Count;
             _mappings.Clear();
-            _mappings1.Clear();
+            _mappingAttributes.Clear();
             _mappings = hashTempMappings;
-            _mappings1 = hashTempMappings1;
+            _mappingAttributes = hashTempAttributes;
             return (boolRet);
         }
         catch (NotSupportedException except)
@@ -485,7 +485,7 @@ public class MigrationPattern : IMigrationPattern
             if (aMappings.Count == 0)
                 return (false);
             Hashtable hashTempMappings = new Hashtable();
-            Hashtable hashTempMappings1 = new Hashtable();
+            Hashtable hashTempAttributes = new Hashtable();
             foreach (object obj in _mappings.Values)
             {
                 String[] strArrayAux = (String[])obj;
@@ -504,14 +504,14 @@ public class MigrationPattern : IMigrationPattern
                 if (!booldel)
                 {
                     hashTempMappings.Add(strKey, strArrayAux);
-                    hashTempMappings1.Add(strKey, _mappings1[strKey]);
+                    hashTempAttributes.Add(strKey, _mappingAttributes[strKey]);
                 }
             }
             bool boolRet = hashTempMappings.Count < _mappings.Count;
             _mappings.Clear();
-            _mappings1.Clear();
+            _mappingAttributes.Clear();
             _mappings = hashTempMappings;
-            _mappings1 = hashTempMappings1;
+            _mappingAttributes = hashTempAttributes;
             return (boolRet);
 		}
 		catch(NotSupportedException except)
@@ -542,7 +542,7 @@ public class MigrationPattern : IMigrationPattern
     /// <summary>
     /// Attribute tables per mapping, keyed the same as _mappings.
     /// </summary>
-    private Hashtable _mappings1 = new Hashtable();
+    private Hashtable _mappingAttributes = new Hashtable();
     private Hashtable _lastMapping = new Hashtable();
 
     /// <summary>
@@ -588,11 +588,11 @@ public class MigrationPattern : IMigrationPattern
 		XmlNodeList xmlNodelist = xmlelemDocElement.GetElementsByTagName("htmlpath");
 		if(xmlNodelist.Count == 0)
 			throw new XmlException("Invalid MTPL file: cannot find \"htmlpath\" child of document element.");
-		HtmlFilePath = ((XmlElement) xmlNodelist[0]).InnerText.Trim();
+		HtmlFilePath = xmlNodelist[0].InnerText.Trim();
 		xmlNodelist = xmlelemDocElement.GetElementsByTagName("xmlpath");
 		if(xmlNodelist.Count == 0)
 			throw new XmlException("Invalid MTPL file: cannot find \"xmlpath\" child of document element.");
-		FormFilePath = ((XmlElement) xmlNodelist[0]).InnerText.Trim();
+		FormFilePath = xmlNodelist[0].InnerText.Trim();
         xmlNodelist = xmlelemDocElement.GetElementsByTagName("options");
         XmlElement xmlelemOptionsList = (xmlNodelist.Count == 0) ?
                 xmldoc.CreateElement("options") :
@@ -613,13 +613,13 @@ public class MigrationPattern : IMigrationPattern
                 if (!PelnoFenUtils.IsNullOrEmpty(strTemp))
                     to = PelnoFenUtils.AtoI(strTemp, "Error in \"to\" option.");
             }
-            String strStringAux = xmlelemOptionsList.GetAttribute("headings");
+            String strHeadings = xmlelemOptionsList.GetAttribute("headings");
             // Any non-empty value turns headings on, even "FALSE".
-            headings = !PelnoFenUtils.IsNullOrEmpty(strStringAux);
+            headings = !PelnoFenUtils.IsNullOrEmpty(strHeadings);
         }
-        String strStringAux1 = xmlelemOptionsList.GetAttribute("encoding");
-        if (!PelnoFenUtils.IsNullOrEmpty(strStringAux1))
-            encoding = PelnoFenUtils.AtoI(strStringAux1, "Error in \"encoding\" option.");
+        String strEncoding = xmlelemOptionsList.GetAttribute("encoding");
+        if (!PelnoFenUtils.IsNullOrEmpty(strEncoding))
+            encoding = PelnoFenUtils.AtoI(strEncoding, "Error in \"encoding\" option.");
         // Grab current mappings.
 		XmlNodeList xmlnodelistMappings = xmlelemDocElement.GetElementsByTagName("mapping");
         foreach (XmlElement xmlelemTemp in xmlnodelistMappings)
@@ -674,8 +674,8 @@ public class MigrationPattern : IMigrationPattern
             PelnoFenUtils.Assert(HtmlFilePath != null);
 			// Create the XML document.
 			XmlDocument  xmldocMapping = new XmlDocument();
-			XmlElement xmlelemVertBlock = xmldocMapping.CreateElement("mappingfile");
-			XmlNode xmlnodeThisMapping = xmldocMapping.AppendChild(xmlelemVertBlock);
+			XmlElement xmlelemDocElement = xmldocMapping.CreateElement("mappingfile");
+			XmlNode xmlnodeThisMapping = xmldocMapping.AppendChild(xmlelemDocElement);
 			// Save source and destination paths in file.
 			XmlElement xmlelemFileNameNode = xmldocMapping.CreateElement("htmlpath");
             xmlelemFileNameNode.InnerText = HtmlFilePath;
@@ -717,11 +717,11 @@ public class MigrationPattern : IMigrationPattern
                 Hashtable hashTemp = GetLastMappingInfo(strTypeName);
                 if (hashTemp == null)
                     continue;
-			    XmlElement xmlelemLastCheckMapping = xmldocMapping.CreateElement(strType);
+			    XmlElement xmlelemLastMapping = xmldocMapping.CreateElement(strType);
                 foreach (object objKey in hashTemp.Keys)
-				    xmlelemLastCheckMapping.SetAttribute(objKey.ToString(),
+				    xmlelemLastMapping.SetAttribute(objKey.ToString(),
                                                     hashTemp[objKey].ToString());
-				xmlnodeThisMapping.AppendChild(xmlelemLastCheckMapping);
+				xmlnodeThisMapping.AppendChild(xmlelemLastMapping);
             }
             // Save options
 			XmlElement xmlelemOptionsList = xmldocMapping.CreateElement("options");
