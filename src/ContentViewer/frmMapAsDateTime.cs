@@ -1190,7 +1190,7 @@ namespace ContentViewer
         /// Returns false and changes nothing when the user declines to erase the non-empty month
         /// names.
         /// </summary>
-        private bool SetStdandardIPathFormat(string aSrcDest)
+        private bool SetStandardIPathFormat(string aSrcDest)
         {
             PelnoFenUtils.Assert(aSrcDest.Equals("src") || aSrcDest.Equals("dest"));
 
@@ -1239,13 +1239,13 @@ namespace ContentViewer
 
         private void btnSrcStdIPath_Click(object sender, System.EventArgs e)
         {
-            SetStdandardIPathFormat("src");
+            SetStandardIPathFormat("src");
         }
 
         private void btnDestStdIPath_Click(object sender, System.EventArgs e)
         {
             // AM / PM markers are cleared only when the format was actually changed.
-            if (SetStdandardIPathFormat("dest"))
+            if (SetStandardIPathFormat("dest"))
                 chkAM.Checked = chkAM_small.Checked = chkPM.Checked = chkPM_small.Checked = false;
         }
 
@@ -1456,8 +1456,7 @@ namespace ContentViewer
                 // The text before and after the month is split separately, and the month itself
                 // becomes a single _monthMark token.
                 numbers = PelnoFenUtils.SplitNumbers(aDateTime.Substring(0, info.pos));
-                int monthObj = info.month + 1;
-                numbers.Add(_monthMark + monthObj);
+                numbers.Add(_monthMark + (info.month + 1));
                 numbers.AddRange(PelnoFenUtils.SplitNumbers(aDateTime.Substring(info.pos + info.len)));
             }
             else
@@ -1488,7 +1487,7 @@ namespace ContentViewer
                 }
 
             // Remove escape sequences from format
-            char[] sscfFrmt = new char[aDTFormat.Length];
+            char[] unescapedChars = new char[aDTFormat.Length];
             int j = 0;
             // A backslash and the character it escapes are both dropped, so escaped letters such
             // as "\t" do not trip the checks below. A lone trailing backslash is simply dropped.
@@ -1496,8 +1495,8 @@ namespace ContentViewer
                 if (aDTFormat[i] == '\\')
                     i++;
                 else
-                    sscfFrmt[j++] = aDTFormat[i];
-            string frmt = new string(sscfFrmt, 0, j);
+                    unescapedChars[j++] = aDTFormat[i];
+            string frmt = new string(unescapedChars, 0, j);
 
             // Weekday names, month names and AM / PM designators render as text that cannot be
             // mapped to an element. Month names are given through the month boxes instead.
@@ -1520,8 +1519,7 @@ namespace ContentViewer
                 // A one-character format such as "d" would be taken as a standard format string.
                 // The leading "-" forces custom-format parsing and is cut off again afterwards. An
                 // invalid format throws, and the exception message becomes the error.
-                string frmt2 = "-" + aDTFormat;
-                ret["result"] = dt.ToString(frmt2).Substring(1);
+                ret["result"] = dt.ToString("-" + aDTFormat).Substring(1);
             }
             catch (Exception ex)
             {
@@ -1544,31 +1542,31 @@ namespace ContentViewer
 
 
             PelnoFenUtils.Assert(aSrcDest.Equals("src") || aSrcDest.Equals("dest"));
-            const string inFormatText = "wrong date / time format: probably missing separators or un-escaped english letters.";
+            const string wrongFormatText = "wrong date / time format: probably missing separators or un-escaped english letters.";
 
             Hashtable ret = new Hashtable();
 
             string warnings = null;
 
-            string dstFlag = aSrcDest.Equals("src") ? "Source" : "Destination";
+            string msgPrefix = aSrcDest.Equals("src") ? "Source" : "Destination";
 
             if (aDateTime == null)
             {
-                ret["error"] = dstFlag + " date missing.";
+                ret["error"] = msgPrefix + " date missing.";
                 return ret;
             }
 
             if (aDateTime.Trim().Equals(""))
             {
-                ret["error"] = dstFlag + " date empty.";
+                ret["error"] = msgPrefix + " date empty.";
                 return ret;
             }
 
-            dstFlag = aSrcDest.Equals("src") ? "Source date: " : "Destination date: ";
+            msgPrefix = aSrcDest.Equals("src") ? "Source date: " : "Destination date: ";
 
             if (!MonthsEmptyAllSame(aMonths))
             {
-                ret["error"] = dstFlag + "months must be either all empty or all non-empty.";
+                ret["error"] = msgPrefix + "months must be either all empty or all non-empty.";
                 ret["focus"] = "January";
                 return ret;
             }
@@ -1576,7 +1574,7 @@ namespace ContentViewer
             string dup = TestDuplicatedMonths(aMonths);
             if (dup != null)
             {
-                ret["error"] = dstFlag + "duplicated months.";
+                ret["error"] = msgPrefix + "duplicated months.";
                 ret["focus"] = dup;
                 return ret;
             }
@@ -1591,7 +1589,7 @@ namespace ContentViewer
                     string err = (string)hashFrmt["error"];
                     // Lowercases the first letter so the message reads on after the "Source date:
                     // " or "Destination date: " prefix.
-                    hashFrmt["error"] = dstFlag + err.Substring(0, 1).ToLower() + err.Substring(1);
+                    hashFrmt["error"] = msgPrefix + err.Substring(0, 1).ToLower() + err.Substring(1);
                     return hashFrmt;
                 }
                 // From here on aDateTime holds the rendered reference date, not the format.
@@ -1603,14 +1601,14 @@ namespace ContentViewer
 
             // These flags only drive the AM / PM warnings and the time-order error at the end.
             // found is indexed 1..6 by element, and index 0 is unused.
-            bool afterDot = false, afterSlash = false, afterComma = false, afterMinTrailingLet = false,
-                afterMinLeadingPar = false;
+            bool amAlone = false, amInSeparator = false, pmAlone = false, pmInSeparator = false,
+                wrongTimeOrder = false;
 
             Hashtable numbersArrayRet = GetNumbersArray(aDateTime, aMonths);
             if (numbersArrayRet["error"] != null)
             {
                 string err = (string)numbersArrayRet["error"];
-                numbersArrayRet["error"] = dstFlag + err.Substring(0, 1).ToLower() + err.Substring(1);
+                numbersArrayRet["error"] = msgPrefix + err.Substring(0, 1).ToLower() + err.Substring(1);
                 return numbersArrayRet;
             }
 
@@ -1638,14 +1636,14 @@ namespace ContentViewer
                         // other. PM works the same way. tstStr[2] exists because the Equals test
                         // already failed.
                         if (tstStr.Equals("AM") || (tstStr.StartsWith("AM") && !char.IsLetter(tstStr[2])))
-                            afterDot = true;
+                            amAlone = true;
                         else if (tstStr.IndexOf("AM") >= 0)
-                            afterSlash = true;
+                            amInSeparator = true;
 
                         if (tstStr.Equals("PM") || (tstStr.StartsWith("PM") && !char.IsLetter(tstStr[2])))
-                            afterComma = true;
+                            pmAlone = true;
                         else if (tstStr.IndexOf("PM") >= 0)
-                            afterMinTrailingLet = true;
+                            pmInSeparator = true;
                     }
                     info.Add(new string[] { null, number });
                 }
@@ -1663,11 +1661,11 @@ namespace ContentViewer
                         catch
                         {
                             if (oldWay)
-                                ret["error"] = dstFlag 
+                                ret["error"] = msgPrefix 
                                     + "unexpected number " + number
                                     + " .";
                             else
-                                ret["error"] = dstFlag + inFormatText;
+                                ret["error"] = msgPrefix + wrongFormatText;
 
                             return ret;
                         }
@@ -1677,7 +1675,7 @@ namespace ContentViewer
                         // token, never as a number.
                         if (idx == 1 && aMonths != null)
                         {
-                            ret["error"] = dstFlag + "month number " + number + " found when months list is present";
+                            ret["error"] = msgPrefix + "month number " + number + " found when months list is present";
                             return ret;
                         }
                     }
@@ -1686,16 +1684,16 @@ namespace ContentViewer
                     if (idx < 1 || idx > 6)
                     {
                         if (oldWay)
-                            ret["error"] = dstFlag
+                            ret["error"] = msgPrefix
                                 + "unexpected number " + number
                                 + " .";
                         else
-                            ret["error"] = dstFlag + inFormatText;
+                            ret["error"] = msgPrefix + wrongFormatText;
                         return ret;
                     }
                     if (found[idx])
                     {
-                        ret["error"] = dstFlag + "duplicate " + _dtItem[idx - 1] + ".";
+                        ret["error"] = msgPrefix + "duplicate " + _dtItem[idx - 1] + ".";
                         return ret;
                     }
 
@@ -1703,14 +1701,14 @@ namespace ContentViewer
                     {
                         if (found[1] || found[2] || found[3])
                         {
-                            ret["error"] = dstFlag + "mixed date / time values.";
+                            ret["error"] = msgPrefix + "mixed date / time values.";
                         }
                     }
                     if (!time && idx > 3)
                     {
                         if (found[4] || found[5] || found[6])
                         {
-                            ret["error"] = dstFlag + "mixed date / time values.";
+                            ret["error"] = msgPrefix + "mixed date / time values.";
                         }
                     }
                     if (ret["error"] != null)
@@ -1722,7 +1720,7 @@ namespace ContentViewer
                     // A minute needs an hour before it, and a second needs both hour and minute
                     // before it; e.g. "mm:hh" ends with the wrong-order error.
                     if ((idx == 5 && !found[4]) || (idx == 6 && (!found[4] || !found[5])))
-                        afterMinLeadingPar = true;
+                        wrongTimeOrder = true;
 
                     // Width code: "4" for a four-digit year, "3" for a three-digit year (with a
                     // warning), "2" otherwise. A "0" is prefixed when the rendered number had a
@@ -1759,47 +1757,47 @@ namespace ContentViewer
             // hour, and second needs minute. A year alone, or a month with a year, is accepted.
             if (!found[1] && !found[2] && !found[3] && !found[4] && !found[5] && !found[6])
             {
-                ret["error"] = dstFlag + "all elements missing.";
+                ret["error"] = msgPrefix + "all elements missing.";
                 return ret;
             }
             if (!found[3] && (found[1] || found[2]))
             {
-                ret["error"] = dstFlag + "missing year.";
+                ret["error"] = msgPrefix + "missing year.";
                 return ret;
             }
             if (!found[1] && found[2])
             {
-                ret["error"] = dstFlag + "missing month.";
+                ret["error"] = msgPrefix + "missing month.";
                 return ret;
             }
             if (!found[4] && (found[5] || found[6]))
             {
-                ret["error"] = dstFlag + "missing hour.";
+                ret["error"] = msgPrefix + "missing hour.";
                 return ret;
             }
             if (!found[5] && found[6])
             {
-                ret["error"] = dstFlag + "missing minute.";
+                ret["error"] = msgPrefix + "missing minute.";
                 return ret;
             }
             if (ret["error"] != null)
                 return ret;
 
-            if (afterMinLeadingPar)
+            if (wrongTimeOrder)
             {
-                ret["error"] = dstFlag + "wrong time order.";
+                ret["error"] = msgPrefix + "wrong time order.";
                 return ret;
             }
 
             // Literal AM / PM text only produces a warning. It can only appear escaped, since "t"
             // is refused.
-            if (afterDot)
+            if (amAlone)
                 warnings = PelnoFenCode.AddWarnings(warnings, "AM found in time zone - it will not be considered at conversion.");
-            else if (afterSlash)
+            else if (amInSeparator)
                 warnings = PelnoFenCode.AddWarnings(warnings, "AM found in separator in time zone - it will not be considered at conversion.");
-            if (afterComma)
+            if (pmAlone)
                 warnings = PelnoFenCode.AddWarnings(warnings, "PM found in time zone - it will not be considered at conversion.");
-            else if (afterMinTrailingLet)
+            else if (pmInSeparator)
                 warnings = PelnoFenCode.AddWarnings(warnings, "PM found in separator in time zone - it will not be considered at conversion.");
 
             if (warnings != null)
@@ -1921,11 +1919,11 @@ namespace ContentViewer
             foreach (string elmt in _dtItem)
                 inDest[elmt] = "";
 
-            string no = "";
+            string missingInSrc = "";
             // Becomes true only when at least one destination element also occurs in the source;
             // otherwise nothing could be converted. Destination elements that are absent from the
-            // source only produce the warning collected in no.
-            bool cannotProceed = false;
+            // source only produce the warning collected in missingInSrc.
+            bool canProceed = false;
 
             Hashtable inSrc = new Hashtable();
 
@@ -1943,12 +1941,12 @@ namespace ContentViewer
                 if (item != null)
                 {
                     if ((inDest[item] != null) && (inSrc[item] == null))
-                        no += " " + item;
+                        missingInSrc += " " + item;
                     if ((inDest[item] != null) && (inSrc[item] != null))
-                        cannotProceed = true;
+                        canProceed = true;
                 }
             }
-            if (!cannotProceed)
+            if (!canProceed)
             {
                 ret["error"] = "All required destination elements are missing in the source field.";
                 ret["focus"] = "txtSource";
@@ -1956,11 +1954,11 @@ namespace ContentViewer
             }
 
             // Calculate warnings
-            if (no != "")
+            if (missingInSrc != "")
             {
-                no = "Some required destination elements are missing in the source field:" + "\n"
-                    + "   " + no;
-                srcRet["warnings"] = PelnoFenCode.AddWarnings((string)srcRet["warnings"], no);
+                missingInSrc = "Some required destination elements are missing in the source field:" + "\n"
+                    + "   " + missingInSrc;
+                srcRet["warnings"] = PelnoFenCode.AddWarnings((string)srcRet["warnings"], missingInSrc);
             }
 
             string warn = PelnoFenUtils.String(srcRet["warnings"]);
