@@ -368,8 +368,7 @@ namespace ContentViewer
 		
 		public static string PathString (IXMLDOMNode aNode)
 		{
-			string result = PathString_Base (aNode);
-			return result;
+			return PathString_Base (aNode);
 		}
 		
 		private static string PathString_Base (IXMLDOMNode recNode)
@@ -434,8 +433,7 @@ namespace ContentViewer
 		
 		public static IXMLDOMNode GetNodeByPath (IXMLDOMNode aNode, string aPath)
 		{
-			IXMLDOMNode result = GetNodeByPath_Base (aNode, aPath);
-			return result;
+			return GetNodeByPath_Base (aNode, aPath);
 		}
 		
 		private static IXMLDOMNode GetNodeByPath_Base (IXMLDOMNode aNode, string aPath)
@@ -664,9 +662,9 @@ namespace ContentViewer
 			string strMTPL = NoSwitchArg (args, 1)? args[1]: null;
 			string strDest = NoSwitchArg (args, 2)? args[2]: null;
 			Hashtable index = GetArgIndex (args, new string[] {"/s", "/p", "/w"});
-			int h  = (int)index["/s"];
-			int hh = h + 1;
-			string strSrc = (h == -1)? null: (NoSwitchArg (args, hh)? args[hh]: "");
+			int srcSwitchIndex = (int)index["/s"];
+			int srcArgIndex    = srcSwitchIndex + 1;
+			string strSrc = (srcSwitchIndex == -1)? null: (NoSwitchArg (args, srcArgIndex)? args[srcArgIndex]: "");
 			
 			bool showProgress = (int)index["/p"] > 0;
 			bool askOvrAll = (int)index["/w"] > 0;
@@ -990,8 +988,8 @@ namespace ContentViewer
 		private void LoadDocumentInWebViewer (AxSHDocVw.AxWebBrowser aBrowser, string aDocPath)
 		{
 			PelnoFenUtils.Assert (aBrowser != null);
-			object  objInt    =  (object)0;
-			object  objString =  (object)"";
+			object  objInt    =  0;
+			object  objString =  "";
 			
 			aBrowser.Navigate (aDocPath, ref objInt, ref objString, ref objString, ref objString);
 		}
@@ -1284,33 +1282,33 @@ namespace ContentViewer
 			}
 			
 			string strWar = "";
-			bool bMP = false, bMD = false;
+			bool bSrcFieldMapped = false, bDestFieldMapped = false;
 			
 			if ((mapping == null) && (aTSVType == TSVType.Field))
 			{
-				bMP = aMTPL.AnyMappingForField ("src", strId, aTSVType, (PelnoFenIPath)null);
-				bMD = aMTPL.AnyMappingForField ("dest", aIPPath, aTSVType, _openedDocument.InfoPathDocument);
-				if (bMP && bMD)
+				bSrcFieldMapped = aMTPL.AnyMappingForField ("src", strId, aTSVType, null);
+				bDestFieldMapped = aMTPL.AnyMappingForField ("dest", aIPPath, aTSVType, _openedDocument.InfoPathDocument);
+				if (bSrcFieldMapped && bDestFieldMapped)
 					strWar = "Both the source and destination fields are";
-				else if (bMP)
+				else if (bSrcFieldMapped)
 					strWar = "The source field is";
-				else if (bMD)
+				else if (bDestFieldMapped)
 					strWar = "The destination field is";
-				if (bMP || bMD)
+				if (bSrcFieldMapped || bDestFieldMapped)
 					strWar += " already mapped to other fields.";
 			}
 			
 			if ((mapping == null) && (vtsColumnMapping == null))
 			{
-				bool bT1 = !bMP && aMTPL.AnyMappingForField ("src", strId, (PelnoFenIPath)null);
-				bool bT2 = !bMD && aMTPL.AnyMappingForField ("dest", aIPPath, _openedDocument.InfoPathDocument);
-				if (bT1 && bT2)
+				bool bSrcColumnMapped = !bSrcFieldMapped && aMTPL.AnyMappingForField ("src", strId, null);
+				bool bDestColumnMapped = !bDestFieldMapped && aMTPL.AnyMappingForField ("dest", aIPPath, _openedDocument.InfoPathDocument);
+				if (bSrcColumnMapped && bDestColumnMapped)
 					strWar = "\nBoth the source and destination columns are";
-				else if (bT1)
+				else if (bSrcColumnMapped)
 					strWar += "\nThe source column is";
-				else if (bT2)
+				else if (bDestColumnMapped)
 					strWar += "\nThe destination column is";
-				if (bT1 || bT2)
+				if (bSrcColumnMapped || bDestColumnMapped)
 					strWar += " already mapped to other columns.";
 			}
 			
@@ -1653,7 +1651,7 @@ namespace ContentViewer
 					if (aXSNModelNode == null)
 						return false;
 
-					DelegateWithData wnDelegate = new DelegateWithData (id, this);
+					DelegateWithData delData = new DelegateWithData (id, this);
 					ContextMenu  cm  = new ContextMenu();
 					
 					if (CanMapTSV (td, aXSNModelNode))
@@ -1681,19 +1679,19 @@ namespace ContentViewer
 					else
 					{
 						MenuItem itemMapAsText = new MenuItem ("Map as &text");
-						itemMapAsText.Click += new System.EventHandler (wnDelegate.MenuMapAsText_Click);
+						itemMapAsText.Click += new System.EventHandler (delData.MenuMapAsText_Click);
 						cm.MenuItems.Add (itemMapAsText);
 						
 						MenuItem itemMapAsCheckBox = new MenuItem ("Map as &check box");
-						itemMapAsCheckBox.Click += new System.EventHandler (wnDelegate.MenuMapAsCheckBox_Click);
+						itemMapAsCheckBox.Click += new System.EventHandler (delData.MenuMapAsCheckBox_Click);
 						cm.MenuItems.Add (itemMapAsCheckBox);
 						
 						MenuItem itemMapAsDateTime = new MenuItem ("Map as date / &time");
-						itemMapAsDateTime.Click += new System.EventHandler (wnDelegate.MenuMapAsDateTime_Click);
+						itemMapAsDateTime.Click += new System.EventHandler (delData.MenuMapAsDateTime_Click);
 						cm.MenuItems.Add (itemMapAsDateTime);
 						
 						MenuItem itemMapAsSpecialText = new MenuItem ("Map as &special text");
-						itemMapAsSpecialText.Click += new System.EventHandler (wnDelegate.MenuMapAsSpecialText_Click);
+						itemMapAsSpecialText.Click += new System.EventHandler (delData.MenuMapAsSpecialText_Click);
 						cm.MenuItems.Add (itemMapAsSpecialText);
 					}
 					
@@ -1703,14 +1701,14 @@ namespace ContentViewer
 					IMigrationPattern mtpl = _openedDocument.MigrationTemplateSchema;
 					PelnoFenUtils.Assert (mtpl != null);
 					string strId = mtpl.SourceIsTableCSV? PelnoFenCode.TableCSVId (id): id;
-					bool anyMapping = mtpl.AnyMappingForField ("src", strId, (PelnoFenIPath)null);
+					bool anyMapping = mtpl.AnyMappingForField ("src", strId, null);
 					MenuItem itemDelMappings = new MenuItem ("&Delete mappings");
-					itemDelMappings.Click += new System.EventHandler (wnDelegate.MenuDelMappings_Click);
+					itemDelMappings.Click += new System.EventHandler (delData.MenuDelMappings_Click);
 					itemDelMappings.Enabled = anyMapping;
 					cm.MenuItems.Add (itemDelMappings);
 					
 					MenuItem itemDisplayMappings = new MenuItem ("D&isplay mappings");
-					itemDisplayMappings.Click += new System.EventHandler (wnDelegate.MenuDisplayMappings_Click);
+					itemDisplayMappings.Click += new System.EventHandler (delData.MenuDisplayMappings_Click);
 					itemDisplayMappings.Enabled = anyMapping;
 					cm.MenuItems.Add (itemDisplayMappings);
 					
@@ -1719,7 +1717,7 @@ namespace ContentViewer
 						cm.MenuItems.Add ("-");
 							
 						MenuItem itemMigRecord = new MenuItem ("&Migrate record");
-						itemMigRecord.Click += new System.EventHandler (wnDelegate.MenuMigrateRecord_Click);
+						itemMigRecord.Click += new System.EventHandler (delData.MenuMigrateRecord_Click);
 						itemMigRecord.Enabled = mtpl.Count > 0;
 						cm.MenuItems.Add (itemMigRecord);
 					}
@@ -1837,8 +1835,8 @@ namespace ContentViewer
 					docHTML = PelnoFenCode.ImportHTML (strHtmlFilePath, null);
 				else if (bTableCSV)
 				{
-					strCSVT = PelnoFenCode.ConvertCSVTable (strHtmlFilePath, (Hashtable)null, mtpl.encoding, mtpl.headings, mtpl.from, mtpl.to);
-					string strFake = PelnoFenCode.ConvertCSVTable (strHtmlFilePath, (Hashtable)null, mtpl.encoding, mtpl.headings, 1, 1);
+					strCSVT = PelnoFenCode.ConvertCSVTable (strHtmlFilePath, null, mtpl.encoding, mtpl.headings, mtpl.from, mtpl.to);
+					string strFake = PelnoFenCode.ConvertCSVTable (strHtmlFilePath, null, mtpl.encoding, mtpl.headings, 1, 1);
 					StreamWriter writer = new StreamWriter (PelnoFenCode.FakeHTMLPath (), false, Encoding.UTF8);
 					writer.Write (strFake);
 					writer.Close ();
@@ -1861,8 +1859,7 @@ namespace ContentViewer
 				}
 				catch (Exception exc)
 				{
-					string strMsg = "Error loading mapping destination file: "; 
-					throw new Exception (strMsg + exc.Message);
+					throw new Exception ("Error loading mapping destination file: " + exc.Message);
 				}
 				
 				bool newIPath = strXMLFilePath.ToUpper().EndsWith(".XSN") || IsTempIPathURI (strXMLFilePath);
@@ -2038,16 +2035,16 @@ namespace ContentViewer
 				return "Field type missing.";
 			strType = strType.ToLower();
 			
-			Hashtable dummy = new Hashtable();
+			Hashtable checkResult = new Hashtable();
 			if (strType.Equals ("check"))
-				dummy = frmMapAsCheckBox.CheckMapping (aMapping, null);
+				checkResult = frmMapAsCheckBox.CheckMapping (aMapping, null);
 			else if (strType.Equals ("date / time"))
-				dummy = frmMapAsDateTime.CheckMapping (aMapping, null);
+				checkResult = frmMapAsDateTime.CheckMapping (aMapping, null);
 			else if (strType.Equals ("special text"))
-				dummy = frmMapAsSpecialText.CheckMapping (aMapping, null);
+				checkResult = frmMapAsSpecialText.CheckMapping (aMapping, null);
 			else if (!strType.Equals ("text"))
 				return "Unknown field type \"" + strType + "\".";
-			return (string)dummy["error"];
+			return (string)checkResult["error"];
 		}
 		
 		private void CheckMappingAndPutInList (string[] aMapping, SortedList aWrongMappings, IHTMLDocument3 aDocHTML)
@@ -2109,10 +2106,10 @@ namespace ContentViewer
 				Hashtable lastMapping = mtpl.GetLastMappingInfo (type);
 				if (lastMapping == null)
 					continue;
-				string Error = CheckMapping (lastMapping);
-				if (Error != null)
+				string strError = CheckMapping (lastMapping);
+				if (strError != null)
 				{
-					errorInfo["last " + type + " mapping:"] = Error;
+					errorInfo["last " + type + " mapping:"] = strError;
 					lastMappingsToDelete.Add (type);
 				}
 			}
@@ -2158,7 +2155,7 @@ namespace ContentViewer
 			Save (SaveMode.SamePath);
 		}
 		
-		private void mnuFileMenuSaveAs_Click(object unused1, System.EventArgs unused2)
+		private void mnuFileMenuSaveAs_Click(object sender, System.EventArgs e)
 		{
 			Save (SaveMode.ChoosePath);
 		}
@@ -2537,7 +2534,7 @@ namespace ContentViewer
 			{
 				if (_openedDocument == null)
 				{
-					DialogResult result = MessageBox.Show ("No open document.", ApplicationSettings.getMessageBoxTitle(),
+					MessageBox.Show ("No open document.", ApplicationSettings.getMessageBoxTitle(),
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return;
 				}
@@ -2809,7 +2806,7 @@ namespace ContentViewer
 			try
 			{
 				frmAbout frm = new frmAbout();
-				DialogResult result = frm.ShowDialog (this);
+				frm.ShowDialog (this);
 			}
 			catch (Exception exc)
 			{
@@ -2835,7 +2832,7 @@ namespace ContentViewer
 				aTTT["bg"] = aTTT[TSVType.Field] = aTTT[TSVType.Row] = aTTT[TSVType.Column] = aTTT[TSVType.Table] = "";
 				IMigrationPattern mtpl = _openedDocument.MigrationTemplateSchema;
 				string strId = mtpl.SourceIsTableCSV? PelnoFenCode.TableCSVId (aId): aId;
-				string fieldId = MigrationPattern.StandardId (strId, TSVType.Column);
+				string columnId = MigrationPattern.StandardId (strId, TSVType.Column);
 				string rowId = MigrationPattern.StandardId (strId, TSVType.Row);
 				string tableId = MigrationPattern.StandardId (strId, TSVType.Table);
 
@@ -2850,7 +2847,7 @@ namespace ContentViewer
 					string id;
 					switch (type)
 					{
-						case TSVType.Column:    id = fieldId;  break;
+						case TSVType.Column:    id = columnId; break;
 						case TSVType.Row:       id = rowId;    break;
 						case TSVType.Table:     id = tableId;  break;
 						default:                id = strId;    break;
@@ -2865,16 +2862,15 @@ namespace ContentViewer
 					AddMappingToToolTipText (aTTT, info, type); 
 
 					string pth = aIPSelectedNode.Path (type);
-					string bg = ((int)type == (int)TSVType.Field)? "bg_field": "bg_TSV";
+					string bg = (type == TSVType.Field)? "bg_field": "bg_TSV";
 					if (aIPSelectedNode.Equals ("").Equals (false) && ipVal.Equals (pth))
 						bg = bg + "_active";
 					aTTT[bg] = "";
 				}
 				return aTTT;
 			}
-			catch (Exception exc)
+			catch
 			{
-				exc = exc;
 				throw new Exception (PelnoFenIPath.DocInconsistency);
 			}
 		}
@@ -2899,12 +2895,12 @@ namespace ContentViewer
 			
 			string clsNms = "", cols = "";
 			string[,] mappings = mtpl.GetMappings();
-			IHTMLElementCollection scrElements =
+			IHTMLElementCollection srcElements =
 				tableCSVSrc?	(IHTMLElementCollection)docHTML.all.tags("col"):
 								(IHTMLElementCollection)docHTML.all.tags("td");
 			
 			
-			foreach(IHTMLElement currentTD in scrElements)
+			foreach(IHTMLElement currentTD in srcElements)
 			{
 				string sCurrentID = PelnoFenUtils.String (currentTD.getAttribute("id", 0));
 				if (sCurrentID == null)
