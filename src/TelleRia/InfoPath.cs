@@ -282,8 +282,6 @@ namespace TelleRia
             // Clean up
             if ( docClosed )
             {
-               _nodeTypes = null;
-
                PelnoFenUtils.ActivateCrtApp();  // gets the focus
 
                DialogResult result = MessageBox.Show("InfoPath document closed: \n  "
@@ -427,16 +425,12 @@ namespace TelleRia
 			// Reaching this method trips the assert. It always returns UnknownNode.
 			PelnoFenUtils.Assert(false);
 
-			PelnoFenCode.NodeViewType nodeType = PelnoFenCode.NodeViewType.UnknownNode;
-	
-			return nodeType;
+			return PelnoFenCode.NodeViewType.UnknownNode;
 		}
 
 		public PelnoFenCode.NodeViewType NotNeeded_NodeType(IXMLDOMNode aNode) 
 		{ 
-			PelnoFenCode.NodeViewType nodeType = NotNeeded_NodeType(aNode, ContentViewer.frmMain.PathString(aNode));
-			
-			return nodeType;
+			return NotNeeded_NodeType(aNode, ContentViewer.frmMain.PathString(aNode));
 		}
 
 		
@@ -496,8 +490,6 @@ namespace TelleRia
 			string savedViewName = _doc.View.Name;
 		
 			// must come back at end
-         // decides on what view type fields and optional sections are
-			PelnoFenCode.NodeViewType nodeViewType;
          string path;
 
          // this will be set to the first node in the document; we'll ask the cursor to select it
@@ -560,14 +552,10 @@ namespace TelleRia
                   if (context.Count >= 2)
                   {               
                      // The VTS row node is assumed to be a simple node; for the other node's the length of the part indicates the node location
-                     int fieldPartLength = PelnoFenCode.IsVTSRow(_doc, node) ?  
+                     nodeInfo.fieldPartLength = PelnoFenCode.IsVTSRow(_doc, node) ?  
 									0 : (context.Count == 2 ?
                            -1 : // only one part => the field is not repeated => don't allocate space for it
                            FieldPartLength(path, ContentViewer.frmMain.PathString((IXMLDOMNode)context[1])));
-                     
-                     {
-                        nodeInfo.fieldPartLength = fieldPartLength;
-                     }
                   }
 
                   // no need to fill the first item; is always a field
@@ -830,12 +818,12 @@ namespace TelleRia
 
 			// Gets the last node with the NodeTypesMark target
 			// the aEncNode node can contain more of that node
-			for(IXMLDOMNode aProcInstrNode = aEncNode.lastChild; aProcInstrNode != null; aProcInstrNode = aProcInstrNode.previousSibling)
+			for(IXMLDOMNode childNode = aEncNode.lastChild; childNode != null; childNode = childNode.previousSibling)
 			{
-				if (aProcInstrNode.nodeType != DOMNodeType.NODE_PROCESSING_INSTRUCTION)
+				if (childNode.nodeType != DOMNodeType.NODE_PROCESSING_INSTRUCTION)
 					continue;
 
-				IXMLDOMProcessingInstruction nodePI	=	(IXMLDOMProcessingInstruction)aProcInstrNode;
+				IXMLDOMProcessingInstruction nodePI	=	(IXMLDOMProcessingInstruction)childNode;
 
 				if (nodePI.target.Equals(NodeTypesMark))
 					return nodePI.text.Trim();
@@ -903,16 +891,13 @@ namespace TelleRia
 		/// <returns>a PelnoFenCode.NodeViewType value</returns>
 		public static PelnoFenCode.NodeViewType MarkedNodeType(IXMLDOMNode aNode, string aEncoding)
 		{
-			// get the trimmed node type encoding
-			string encodedType		=	aEncoding;
-
 			// A null encoding means the node or its parent has no mark.
-			if (encodedType == null)
+			if (aEncoding == null)
 				return PelnoFenCode.NodeViewType.UnknownNode;
 
 			if (aNode.nodeType == DOMNodeType.NODE_ELEMENT)
 			{
-				PelnoFenCode.NodeViewType viewTypeForElement	=	 EncodedNodeType(encodedType);
+				PelnoFenCode.NodeViewType viewTypeForElement	=	 EncodedNodeType(aEncoding);
 
 				// Determines var items and optional sections, which are used in the mapping computing
 				// the node type of these nodes must be determined
@@ -927,8 +912,8 @@ namespace TelleRia
 			else
 				// if the encoding doesn't contain the attribute, it is not part of a field
 				return
-					encodedType.IndexOf(" ") == -1 ? PelnoFenCode.NodeViewType.UnknownNode :
-					encodedType.IndexOf(aNode.nodeName, encodedType.IndexOf(" ") + 1) >= 0 ? 
+					aEncoding.IndexOf(" ") == -1 ? PelnoFenCode.NodeViewType.UnknownNode :
+					aEncoding.IndexOf(aNode.nodeName, aEncoding.IndexOf(" ") + 1) >= 0 ? 
 					PelnoFenCode.NodeViewType.Field : PelnoFenCode.NodeViewType.Hidden;
 		}
 
@@ -983,25 +968,21 @@ namespace TelleRia
 			IXMLDOMNode encNode			=  aNode.nodeType == DOMNodeType.NODE_ELEMENT ? 
 				aNode : PelnoFenUtils.ParentNode(aNode);
 
-			string nodeTypeEncoding		=	aEncoding;
-
-			if (nodeTypeEncoding == null)
+			if (aEncoding == null)
 				return null;
 
 			// node at level 0; it is unprobably to be called for special nodes
-			if (nodeTypeEncoding[0].Equals('O') ||
-				 nodeTypeEncoding[0].Equals('V'))
+			if (aEncoding[0].Equals('O') ||
+				 aEncoding[0].Equals('V'))
 				return encNode;
 
-			int rowDepth				 =		RowDepth(nodeTypeEncoding);
+			int rowDepth				 =		RowDepth(aEncoding);
 
 			if (rowDepth < 0)
 				return null;
 			else
 			{
-				IXMLDOMNode rowNode	 = null;
-
-				rowNode					 = encNode;
+				IXMLDOMNode rowNode	 = encNode;
 				// The row node lies rowDepth parents above the element that holds the mark. A
 				// depth of 0 returns that element itself.
 				for (; rowDepth > 0; rowDepth--)

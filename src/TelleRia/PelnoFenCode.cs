@@ -137,33 +137,33 @@ namespace TelleRia{
 			PelnoFenUtils.Assert(aBody!=null);
 
 			// create table
-			XmlNode table=aBody.AppendChild(aBody.OwnerDocument.CreateElement("doc"));
+			XmlNode scratch=aBody.AppendChild(aBody.OwnerDocument.CreateElement("doc"));
 			// A template fragment is parsed inside a scratch "doc" element, then moved into the
 			// body. The two AppendChild calls each take the current first child, so the name div
 			// is placed before the value table. The scratch element is then removed.
-			table.InnerXml="<div class=\"field_name_pos\"><p class=\"field_name\">firstname:</p></div><table class=\"field_value\"><tr><td id=\"firstname\" class=\"field_value\"></td></tr></table>";
-			table.FirstChild.FirstChild.InnerText=aName+":";
-			XmlNode td=table.ChildNodes[1].FirstChild.FirstChild;
-			((XmlAttribute)td.Attributes["id"]).Value="field_"+aName;
+			scratch.InnerXml="<div class=\"field_name_pos\"><p class=\"field_name\">firstname:</p></div><table class=\"field_value\"><tr><td id=\"firstname\" class=\"field_value\"></td></tr></table>";
+			scratch.FirstChild.FirstChild.InnerText=aName+":";
+			XmlNode td=scratch.ChildNodes[1].FirstChild.FirstChild;
+			td.Attributes["id"].Value="field_"+aName;
 			string str=aInnerText.Trim();
 			// An empty value becomes a non-breaking space so the cell still renders.
 			td.InnerText=(str.Equals(""))?"\u00A0":str;
-			aBody.AppendChild(table.FirstChild);
-			aBody.AppendChild(table.FirstChild);
-			aBody.RemoveChild(table);
+			aBody.AppendChild(scratch.FirstChild);
+			aBody.AppendChild(scratch.FirstChild);
+			aBody.RemoveChild(scratch);
 			return (XmlElement)td;
 		}
 		private static void AppendRectable(XmlElement aRectable,XmlElement aBody){
 			PelnoFenUtils.Assert(aRectable!=null);
 			PelnoFenUtils.Assert(aBody!=null);
 			// create table
-			XmlNode table=aBody.AppendChild(aBody.OwnerDocument.CreateElement("doc"));
-			table.InnerXml="<div class=\"field_name_pos\"><p class=\"field_name\">firstname:</p></div><table class=\"field_value\"></table>";
-			XmlNode body=aBody.AppendChild(table.FirstChild);
-			XmlElement table_el=(XmlElement)aBody.AppendChild(table.FirstChild);
-			aBody.RemoveChild(table);
+			XmlNode scratch=aBody.AppendChild(aBody.OwnerDocument.CreateElement("doc"));
+			scratch.InnerXml="<div class=\"field_name_pos\"><p class=\"field_name\">firstname:</p></div><table class=\"field_value\"></table>";
+			XmlNode name_div=aBody.AppendChild(scratch.FirstChild);
+			XmlElement table_el=(XmlElement)aBody.AppendChild(scratch.FirstChild);
+			aBody.RemoveChild(scratch);
 			string recordtable_name=aRectable.GetAttribute("name");
-			body.FirstChild.InnerText=recordtable_name+":";
+			name_div.FirstChild.InnerText=recordtable_name+":";
 			table_el.SetAttribute("id","rectbl_"+recordtable_name);
 			// Column headings come from the first record only. CheckRecord guarantees that later
 			// records have the same field names in the same order.
@@ -391,7 +391,7 @@ namespace TelleRia{
 			if(aHeadings) PelnoFenUtils.Assert(names.Length>=fields.Length);
 			int length=(aHeadings)?names.Length:fields.Length;
 			for(int i=0;i<length;i++)
-				AppendField((aHeadings)?names[i].Trim():"field_"+(i+1).ToString(),(i>=fields.Length)?"":fields[i].ToString(),aBody);
+				AppendField((aHeadings)?names[i].Trim():"field_"+(i+1).ToString(),(i>=fields.Length)?"":fields[i],aBody);
 		}
 		public static string ConvertCSVTable(string aDocPath,Hashtable aInfo,int aEncoding,bool aHeadings,int aFrom,int aTo){
 			PelnoFenUtils.Assert(aDocPath!=null);
@@ -400,9 +400,9 @@ namespace TelleRia{
 			aEncoding=ExcelSheetEncoding(aDocPath,aEncoding);
 			aDocPath=ProcessExcelSheetPath(aDocPath);
 			StreamReader sr=new StreamReader(aDocPath,Encoding.GetEncoding(aEncoding),false);
-			string csv_content=sr.ReadToEnd();
+			string content=sr.ReadToEnd();
 			sr.Close();
-			csv_content=ProcessCSVStep1(csv_content,true);
+			content=ProcessCSVStep1(content,true);
 			string program_dir=PelnoFenUtils.ProgramDirectory();
 			sr=File.OpenText(program_dir+"\\HTML_skeleton.html");
 			string html=sr.ReadToEnd();
@@ -411,8 +411,6 @@ namespace TelleRia{
 			if(pos<0) throw new Exception("Errors in "+program_dir+"\\HTML_skeleton.html .");
 			string html_pfx=html.Substring(0,pos);
 			string html_sfx=html.Substring(pos);
-			
-			string content=csv_content;
 			
 			string[] lines=content.Split(new Char[] {'\n'});
 			string[] names= new string[0];
@@ -516,7 +514,7 @@ namespace TelleRia{
 			Hashtable result=new Hashtable();
 			string[] lines=content.Split(new Char[] {'\n'});
 			result["nr_rows"]=lines.Length;
-			string[] headings_not_empty=null;
+			string[] headings=null;
 
 			int max_nr_cols=0;
 			int nr_fields=0;
@@ -524,7 +522,7 @@ namespace TelleRia{
 				// Holds the 1-based number of the last line that is not blank.
 				if(!lines[i].Trim().Equals("")) result["last_full_row"]=i+1; 
 				string[] cols=lines[i].Split(new Char[] {','});
-				if(i==0) headings_not_empty=cols;
+				if(i==0) headings=cols;
 				// "diff_row_length" is set as a flag, with an empty string value, once any line
 				// differs in width from the widest line seen so far.
 				if(max_nr_cols>0&&max_nr_cols!=cols.Length) result["diff_row_length"]="";
@@ -534,12 +532,12 @@ namespace TelleRia{
 			PelnoFenUtils.Assert(max_nr_cols>=1);
 			result["nr_cols"]=max_nr_cols;
 			result["nr_fields"]=nr_fields;
-			result["nr_headings"]=headings_not_empty.Length;
-			foreach(string hd in headings_not_empty) if(hd.Trim().Equals("")){ result["empty_headings"]=true; break; }
+			result["nr_headings"]=headings.Length;
+			foreach(string hd in headings) if(hd.Trim().Equals("")){ result["empty_headings"]=true; break; }
 
 			// Headings are compared after trimming, so "a" and " a " count as duplicates.
 			Hashtable heads=new Hashtable();
-			foreach(string hd in headings_not_empty){
+			foreach(string hd in headings){
 				string hdt=hd.Trim();
 				if(heads[hdt]!=null) { result["dupl_headings"]=true; break; }
 				heads[hdt]="";
@@ -1073,7 +1071,7 @@ namespace TelleRia{
 			PelnoFenUtils.Assert(pos>=0);
 			if(aNodesList==null) return false;
 			if(pos>=aNodesList.Count) return false;
-			return aNodesList[pos].Equals((object)aNode);
+			return aNodesList[pos].Equals(aNode);
 		}
 
 		public  static void TestGetCtxtNodesDuration(_XDocument aDoc){

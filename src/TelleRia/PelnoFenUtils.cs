@@ -69,7 +69,6 @@ namespace TelleRia {
 		/// </summary>
 		public static Encoding AutoDetectEncoding(string aFileName) {
 			Assert(aFileName != null);
-			char[] lChars = new char[4];
 			StreamReader lReader = new StreamReader(aFileName);
 			lReader.Read();
 			Encoding lEnc = lReader.CurrentEncoding;
@@ -112,9 +111,9 @@ namespace TelleRia {
 			if (aNode == null) {
 				return null;
 			}
-			IXMLDOMNode lpApn = aNode.parentNode;
-			if (lpApn != null) {
-				return lpApn;
+			IXMLDOMNode lParent = aNode.parentNode;
+			if (lParent != null) {
+				return lParent;
 			}
 			return aNode.selectSingleNode("..");
 		}
@@ -469,12 +468,12 @@ namespace TelleRia {
 			for (int lStart = 0; lStart < aStr.Length; ) {
 				int lEnd = lStart;
 				//skip non-numbers
-				for (lEnd = lEnd; lEnd < aStr.Length; lEnd++)
+				for (; lEnd < aStr.Length; lEnd++)
 					if (Char.IsDigit(aStr[lEnd])) break;
 				if (lEnd > lStart) lArray.Add(aStr.Substring(lStart, lEnd - lStart));
 				lStart = lEnd;
 				//skip the numbers
-				for (lEnd = lEnd; lEnd < aStr.Length; lEnd++)
+				for (; lEnd < aStr.Length; lEnd++)
 					if (!Char.IsDigit(aStr[lEnd])) break;
 				if (lEnd > lStart) lArray.Add(aStr.Substring(lStart, lEnd - lStart));
 				lStart = lEnd;
