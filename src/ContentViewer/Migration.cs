@@ -74,12 +74,12 @@ namespace ContentViewer
                 FileMigrationStatusChanged(this, e);
         }
 
-        public event WorkProgress1EventHandler FolderMigrationStatusChanged;
+        public event FolderProgressEventHandler FolderMigrationStatusChanged;
 
         /// <summary>
         /// Fire the FolderMigrationStatusChanged event.
         /// </summary>
-        protected virtual void OnFolderMigrationStatusChanged(WorkProgressEventArgs1 e)
+        protected virtual void OnFolderMigrationStatusChanged(FolderProgressEventArgs e)
         {
             // Check if anybody is listening to us
             if (FolderMigrationStatusChanged != null)
@@ -1910,7 +1910,7 @@ namespace ContentViewer
 			Assert(aFile != null);
 			Assert(aCounter > 0); Assert(aNrFiles > 0);
 			
-			WorkProgressEventArgs1 e = new WorkProgressEventArgs1();
+			FolderProgressEventArgs e = new FolderProgressEventArgs();
 			// Listeners receive a 0-based current item, while the text shows the 1-based count,
 			// such as "3 / 10".
 			e._currentItem = aCounter - 1;

@@ -111,7 +111,7 @@ namespace ContentViewer
 				objMigration.FileMigrationStatusChanged
 					+= new WorkProgressEventHandler(showProgress.MigrationStatusChanged);
 				objMigration.FolderMigrationStatusChanged
-					+= new WorkProgress1EventHandler(showProgress.MigrationStatusChanged1);
+					+= new FolderProgressEventHandler(showProgress.FolderMigrationStatusChanged);
 					
 				objMigration.progress = showProgress;
 				

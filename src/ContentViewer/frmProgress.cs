@@ -646,9 +646,9 @@ namespace ContentViewer
             pgbProgress.Value = aEvtArgs.CurrentItem;
         }
         
-        public void MigrationStatusChanged1(object sender, WorkProgressEventArgs1 aEvtArgs)
+        public void FolderMigrationStatusChanged(object sender, FolderProgressEventArgs aEvtArgs)
         {
-            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(delegate { MigrationStatusChanged1(sender, aEvtArgs); })); return; }
+            if (Visible && InvokeRequired) { Invoke(new MethodInvoker(delegate { FolderMigrationStatusChanged(sender, aEvtArgs); })); return; }
             progressBar1.Minimum = 0;
             progressBar1.Maximum = aEvtArgs._totalItems;
             progressBar1.Value = aEvtArgs._currentItem;

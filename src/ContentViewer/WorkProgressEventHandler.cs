@@ -6,5 +6,5 @@ namespace ContentViewer
     /// Signatures for progress notifications raised during long-running work.
     /// </summary>
     public delegate void WorkProgressEventHandler(object sender, WorkProgressEventArgs e);
-    public delegate void WorkProgress1EventHandler(object sender, WorkProgressEventArgs1 e);
+    public delegate void FolderProgressEventHandler(object sender, FolderProgressEventArgs e);
 }

@@ -5,7 +5,7 @@ namespace ContentViewer
 	/// <summary>
 	/// Custom event data for references/Update with progress window.
 	/// </summary>
-	public class WorkProgressEventArgs1 : EventArgs
+	public class FolderProgressEventArgs : EventArgs
 	{
 		/// <summary>
 		///   1-based.  If _totalItems == -1, it means
@@ -38,7 +38,7 @@ namespace ContentViewer
 		/// <summary>
 		/// Fields start at 0 and null; a total of -1 means log entries are still being counted.
 		/// </summary>
-		public WorkProgressEventArgs1()
+		public FolderProgressEventArgs()
 		{
 		}
 	}
