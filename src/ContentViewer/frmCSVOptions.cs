@@ -1,4 +1,3 @@
-using System.Collections;
 using System;
 using System.Drawing;
 using System.Collections;

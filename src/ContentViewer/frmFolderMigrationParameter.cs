@@ -218,7 +218,7 @@ namespace ContentViewer
 		{
 			// "<From MTPL>" is a placeholder. The source folder is then the folder of the source
 			// file named by the template.
-			if (txtHtmlFolder.Text.Equals("<From MTPL>"))
+			if (txtHtmlFolder.Text.Equals(frmFileMigrationParameter.CRTMIGRSRCPATH))
 			{
 				string file = frmFileMigrationParameter.GetSrcPath(this,
 					_crtMigration, txtTemplatePath.Text);
@@ -230,10 +230,9 @@ namespace ContentViewer
 		{
 			try
 			{
-				string curr = "<Current migration>";
 				// "<Current migration>" means the template held in memory is used, so no file has
 				// to exist for it.
-				if (!txtTemplatePath.Text.Equals(curr) &&
+				if (!txtTemplatePath.Text.Equals(frmFileMigrationParameter.CRTMIGR) &&
 					!File.Exists(txtTemplatePath.Text))
 				{
 					MessageBox.Show("Invalid migration template file.", ApplicationSettings.getMessageBoxTitle(),
@@ -243,7 +242,7 @@ namespace ContentViewer
 				}
 				// The placeholder is only valid when a current migration was passed to the
 				// constructor.
-				if (txtTemplatePath.Text.Equals(curr) && _crtMigration == null)
+				if (txtTemplatePath.Text.Equals(frmFileMigrationParameter.CRTMIGR) && _crtMigration == null)
 				{
 					MessageBox.Show("No current migration exists.", ApplicationSettings.getMessageBoxTitle(),
 						MessageBoxButtons.OK, MessageBoxIcon.Warning );
@@ -296,7 +295,7 @@ namespace ContentViewer
 				string fileName = txtTemplatePath.Text;
 				// Start the file dialog at the saved template file rather than at the placeholder
 				// text.
-				if (fileName.Equals("<Current migration>"))
+				if (fileName.Equals(frmFileMigrationParameter.CRTMIGR))
 					fileName = Settings.MigrationTemplateFile;
 				PelnoFenUtils.InitDialog( dlg, fileName, "Select migration template" );
 				IDocument doc = DocumentFactory.GetDocument(
@@ -374,10 +373,10 @@ namespace ContentViewer
 				if (_crtMigration == null)
 					txtTemplatePath.Text = Settings.MigrationTemplateFile;
 				else
-					txtTemplatePath.Text = "<Current migration>";
+					txtTemplatePath.Text = frmFileMigrationParameter.CRTMIGR;
 				// The source folder always starts on the placeholder. The saved source setting is
 				// not restored here.
-				txtHtmlFolder.Text = "<From MTPL>";
+				txtHtmlFolder.Text = frmFileMigrationParameter.CRTMIGRSRCPATH;
 				txtDestinationFolder.Text = Settings.FolderMigrationDestinationFolder;
 				chkOpen.Checked = Settings.OpenDestinationDir;
 			}

@@ -2346,7 +2346,7 @@ namespace ContentViewer
 			try
 			{
 				PelnoFenIPath migrationModel = null;
-				if (aMTPL.Equals ("<Current migration>"))
+				if (aMTPL.Equals (frmFileMigrationParameter.CRTMIGR))
 				{
 					PelnoFenUtils.Assert (_openedDocument != null);
 					IMigrationPattern mtpl = _openedDocument.MigrationTemplateSchema;
@@ -2512,7 +2512,7 @@ namespace ContentViewer
 		{
 			PelnoFenUtils.Assert (aMTPLFile != null);
 			IMigrationPattern mtpl = null;
-			if (aMTPLFile.Equals ("<Current migration>"))
+			if (aMTPLFile.Equals (frmFileMigrationParameter.CRTMIGR))
 			{
 				PelnoFenUtils.Assert (_openedDocument != null);
 				mtpl = _openedDocument.MigrationTemplateSchema;
@@ -2617,7 +2617,7 @@ namespace ContentViewer
 				PelnoFenUtils.Assert (tr != null);
 				Hashtable hash = new Hashtable ();
 				hash ["migrate_record"] = "<body><table>" + tr.parentElement.outerHTML + "</table></body>"; 
-				MigrateFileOrFolder (true, "<Current migration>", null,
+				MigrateFileOrFolder (true, frmFileMigrationParameter.CRTMIGR, null,
 					frmTriPar.txtFormPath.Text, frmTriPar.chkOpen.Checked, licData, hash);
 			}
 			catch (Exception exc)

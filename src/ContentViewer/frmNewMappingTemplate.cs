@@ -262,11 +262,11 @@ namespace ContentViewer
                 }
 
                 // Upper-casing makes the extension test case-insensitive.
-                string upperCaseURI = path.ToUpper();
-                if (upperCaseURI.EndsWith(".CSV") || upperCaseURI.EndsWith(".XLS") || PelnoFenCode.IsExcelSheetPath(path))
+                string upperCasePath = path.ToUpper();
+                if (upperCasePath.EndsWith(".CSV") || upperCasePath.EndsWith(".XLS") || PelnoFenCode.IsExcelSheetPath(path))
                 {
                     PelnoFenCode.SheetInfo si = null;
-                    if (upperCaseURI.EndsWith(".XLS"))
+                    if (upperCasePath.EndsWith(".XLS"))
                     {
                         Cursor.Current = Cursors.WaitCursor;
                         si = PelnoFenCode.GetSheetInfo(path, true);

@@ -102,7 +102,7 @@ namespace ContentViewer
         }
         public void Cancel()
         {
-            Cancel((Exception)null);
+            Cancel(null);
         }
         public void Terminate()
         {
